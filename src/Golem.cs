@@ -178,7 +178,7 @@ public class Golem : MonoBehaviour
     // Behaviours
     public enum GolemBehaviour
     {
-        Awake, PrepareAttack, Attack, Dance
+        Awake, PrepareAttack, Attack, Dance, Disscaperar
     }
 
     // Modes

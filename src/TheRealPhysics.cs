@@ -220,6 +220,7 @@ public class TheRealPhysics : MonoBehaviour
         _botRight = new Vector2(globalWidth, globalFloor);
         _xExtents = _boundingCollider.bounds.extents.x;
         _yExtents = _boundingCollider.bounds.extents.y;
+        _size = _boundingCollider.size;
         _pos = new Vector2(v2Pos.x + _boundingCollider.offset.x, globalFloor);
         _center = v2Pos + _boundingCollider.offset;
     }
@@ -580,9 +581,9 @@ public class TheRealPhysics : MonoBehaviour
         // covers the center, this is float.MinValue, which leaves the character ungrounded.
         _nextBlockingFloorHeight = ground2D.GetHeightAt(_center.x);
         
-        if (_newReferenceSystem != null)
+        if (_newReferenceSystem != _referenceSystem)
         {
-            _newReferenceSystem = _referenceSystem;
+            _referenceSystem = _newReferenceSystem;
             _isNewReferenceSystem = true;
         }
 
@@ -620,9 +621,9 @@ public class TheRealPhysics : MonoBehaviour
             }
         }
 
-        if (_newReferenceSystem != null)
+        if (_newReferenceSystem != null && _newReferenceSystem != _referenceSystem)
         {
-            _newReferenceSystem = _referenceSystem;
+            _referenceSystem = _newReferenceSystem;
             _isNewReferenceSystem = true;
         }
     }

@@ -221,9 +221,7 @@ public class UnityPhysics : MonoBehaviour
                 //normal gravity/jump
                 Executejump();
 
-                // forces.x is counted twice here: once already in forces and again inside the
-                // added vector.
-                forces += new Vector2(HandleMovement(_movementVelocity.x) + forces.x, HandleGravity());
+                forces += new Vector2(HandleMovement(_movementVelocity.x), HandleGravity());
             }
             else if (minX > .2f)
             {
@@ -237,7 +235,7 @@ public class UnityPhysics : MonoBehaviour
         {
             Executejump();
 
-            forces += new Vector2(HandleMovement(_movementVelocity.x) + forces.x, HandleGravity());
+            forces += new Vector2(HandleMovement(_movementVelocity.x), HandleGravity());
         }
 
         // save velocity

@@ -26,8 +26,7 @@ public class VideoHandler : MonoBehaviour
             return;
         }
 
-        // Needs an exact frame match, so a skipped final frame never triggers the menu load.
-        if (_videoPlayer.frame == _frameCount && !_finished)
+        if (_videoPlayer.frame == _frameCount - 1 && !_finished)
         {
             _finished = true;
             SceneManager.LoadScene("MainMenu", LoadSceneMode.Single);

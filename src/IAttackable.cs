@@ -1,0 +1,7 @@
+/// <summary>
+/// Something an attack can break.
+/// </summary>
+public interface IAttackable
+{
+    void Trigger();
+}

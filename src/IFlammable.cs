@@ -1,0 +1,7 @@
+/// <summary>
+/// Something fire can burn.
+/// </summary>
+public interface IFlammable
+{
+    void TriggerAction();
+}

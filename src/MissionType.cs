@@ -1,0 +1,6 @@
+/// <summary>
+/// The kinds of missions under Resources/Missions.
+/// </summary>
+public enum MissionType
+{
+}

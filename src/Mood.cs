@@ -1,0 +1,7 @@
+/// <summary>
+/// The mood portrait shown with a dialog sentence.
+/// </summary>
+public enum Mood
+{
+    None
+}

@@ -1,0 +1,138 @@
+using System.Collections.Generic;
+using System.Linq;
+using FMODUnity;
+using UnityEngine;
+
+/// <summary>
+/// Skill that damages and knocks back enemies in a box around the caster and fires one shockwave
+/// per spawn marker; FireMultipleShockwave without the fire.
+/// </summary>
+public class MultipleShockwaves : Skill
+{
+    [SerializeField] private List<ForceOverTime> _enemyKnockback = new List<ForceOverTime>();
+    [SerializeField] private GameObject _shockwavePrefab;
+    [SerializeField] private List<GameObject> _shockwaveSpawnMarkers = new List<GameObject>();
+    [SerializeField, EventRef] private List<string> _multipleShockwavesSounds = new List<string>();
+    [SerializeField] private BoxCollider2D Collider;
+
+    [Header("CameraShake")]
+    [SerializeField] private ShakeCam _camHandle;
+    [SerializeField] private float _shakeStrength = 3f;
+    [SerializeField] private float _shakeSpeed = 1.5f;
+    [SerializeField] private float _shakeDuration = 0.4f;
+
+    private static System.Random _rng = new System.Random();
+
+    private GameObject _bulletContainer;
+    private List<EntityController> _alreadyHitInThisExecution = new List<EntityController>();
+
+    public override void Awake()
+    {
+        base.Awake();
+        // Shockwaves are parented to the shared container found by tag; one is created when none
+        // exists, so later skills find it by the same tag.
+        _bulletContainer = GameObject.FindGameObjectWithTag("BulletContainer");
+        if (_bulletContainer == null)
+        {
+            _bulletContainer = new GameObject("BulletContainer");
+            _bulletContainer.tag = "BulletContainer";
+        }
+    }
+
+    public override bool CanExecute()
+    {
+        return base.CanExecute();
+    }
+
+    private void Attack()
+    {
+        _camHandle.Shake(_shakeStrength, _shakeSpeed, _shakeDuration);
+        var overlappingColliders = new List<Collider2D>();
+        // The box offset's x is multiplied by the owner's x scale so a mirrored character checks
+        // the side it faces; y is not mirrored.
+        Physics2D.OverlapBox(
+            new Vector2(transform.position.x + Collider.offset.x * EntityController.transform.localScale.x,
+                transform.position.y + Collider.offset.y), Collider.size, 0,
+            new ContactFilter2D() { useTriggers = true }, overlappingColliders);
+
+        var entitiesInRange = overlappingColliders.Where((c) => c.GetComponent<EntityController>() != null)
+            .Select((col) => col.GetComponent<EntityController>());
+
+        var myControllerFaction = EntityController.GetUnitFaction();
+        bool otherIsMovingRight = false;
+
+        foreach (var entity in entitiesInRange)
+        {
+            // Same-faction entities are skipped, and an entity is hit at most once between two
+            // AttackStarted calls.
+            if (myControllerFaction != entity.GetUnitFaction() && _alreadyHitInThisExecution.Contains(entity) == false)
+            {
+                foreach (ForceOverTime force in _enemyKnockback)
+                {
+                    // True when the target stands left of the caster.
+                    otherIsMovingRight =
+                        (entity.transform.position.x - EntityController.transform.position.x) < 0;
+                    entity.ApplyForce(force, false, otherIsMovingRight, true);
+                }
+                entity.ReceiveDamage(Damage);
+                _alreadyHitInThisExecution.Add(entity);
+            }
+        }
+    }
+
+    public override void DoExecuteSkill(string message)
+    {
+        base.DoExecuteSkill(message);
+
+        if (message == "spawnShockwave")
+        {
+            foreach (var spawnMarker in _shockwaveSpawnMarkers)
+            {
+                var shockwaveForward = spawnMarker.transform.position;
+
+                var wave = Instantiate(_shockwavePrefab, _bulletContainer.transform).GetComponent<EarthShockwave>();
+                // The wave runs from the marker as far again as the marker lies from the caster:
+                // caster at (0,0) and marker at (2,0) gives start (2,0) and end (4,0).
+                wave.Init(shockwaveForward, shockwaveForward + (shockwaveForward - transform.position), Damage, _enemyKnockback);
+            }
+        }
+        else if (message == "playSound")
+        {
+            string readySound = SelectRandomSoundOfList(_multipleShockwavesSounds);
+            if (!string.IsNullOrEmpty(readySound))
+            {
+                RuntimeManager.PlayOneShotAttached(readySound, gameObject);
+            }
+        }
+    }
+
+    public override void AttackStarted()
+    {
+        base.AttackStarted();
+        _alreadyHitInThisExecution = new List<EntityController>();
+    }
+
+    public override void DoExecuteSkill()
+    {
+        base.DoExecuteSkill();
+        Attack();
+    }
+
+    /// <summary>
+    /// Returns an empty string for an empty list, which callers treat as play nothing.
+    /// </summary>
+    private string SelectRandomSoundOfList(List<string> sounds)
+    {
+        if (sounds.Count == 0)
+        {
+            return "";
+        }
+        if (sounds.Count == 1)
+        {
+            return sounds[0];
+        }
+
+        int randomIndex = _rng.Next(0, sounds.Count);
+        return sounds[randomIndex];
+    }
+}

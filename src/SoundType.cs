@@ -1,0 +1,6 @@
+/// <summary>
+/// The sounds an entity plays through animation events.
+/// </summary>
+public enum SoundType
+{
+}

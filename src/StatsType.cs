@@ -1,0 +1,8 @@
+/// <summary>
+/// The stats a command can change.
+/// </summary>
+public enum StatsType
+{
+    Health,
+    Flux
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// The side an entity fights for.
+/// </summary>
+public enum UnitFaction
+{
+    Player,
+    Enemy
+}
