@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Video;
 
-public static class Scenes
+public static partial class Scenes
 {
     public const string Intro = "Intro";
 
@@ -17,12 +17,23 @@ public static class Scenes
     {
         Engine.RegisterScene(Intro, BuildIntro);
         Engine.RegisterScene("MainMenu", BuildMainMenu);
+        Engine.RegisterScene("Room000", BuildRoom000);
+        Engine.RegisterScene("DeathMenu", BuildDeathMenu);
     }
 
     /// <summary>One line of what the game is doing, printed after each step of the start.</summary>
     public static string Status()
     {
-        return "scene=" + SceneManager.GetActiveScene().name + " frame=" + Time.frameCount;
+        InputManager input = Object.FindObjectOfType<InputManager>();
+        GameObject player = GameObject.FindGameObjectWithTag("Player");
+        EntityController entity = player == null ? null : player.GetComponent<EntityController>();
+        string status = "scene=" + SceneManager.GetActiveScene().name
+            + (input == null ? "" : " game=" + input.CurrentGameState);
+        if (entity == null) return status;
+        Vector3 p = player.transform.position;
+        return status + " player=(" + p.x.ToString("0.00", CultureInfo.InvariantCulture) + ","
+            + p.y.ToString("0.00", CultureInfo.InvariantCulture) + ") state=" + entity.GetCurrentState()
+            + " hp=" + entity.GetCurrentHp() + "/" + entity.GetMaxHp();
     }
 
     public static GameObject Make(string name, Transform parent = null, string tag = null)
@@ -48,8 +59,26 @@ public static class Scenes
         Add<VideoHandler>(video, ("_videoPlayer", player));
     }
 
+    /// <summary>The first room: ground, the player, and what the menus and the world add to a room.</summary>
+    private static void BuildRoom000()
+    {
+        Ground(-20f, 0f, 60f, 2f);
+        Player(Vector2.zero);
+        AddRoomMenus();
+        AddRoomWorld();
+    }
+
+    static partial void AddRoomMenus();
+
+    static partial void AddRoomWorld();
+
     private static void BuildMainMenu()
     {
         Make("MenuCanvas", null, "MenuCanvas");
+    }
+
+    private static void BuildDeathMenu()
+    {
+        Make("DeathMenu");
     }
 }
