@@ -28,7 +28,7 @@ public static partial class Scenes
         GameObject body = Make("Body", player.transform);
         Animator anim = body.AddComponent<Animator>();
         anim.SetDefaultState("Idle").SetStateLoop("Idle").SetStateLoop("Move").SetStateLoop("Fall").SetStateLoop("JumpIdle")
-            .SetStateLength("TakeOff", 0.1f).SetStateLength("JumpTransition", 0.1f).SetStateLength("Land", 0.1f)
+            .SetStateLength("TakeOff", 0.1f).SetStateLength("JumpTransition", 0.5f).SetStateLength("Land", 0.1f)
             .SetStateLength("Hit", 0.3f).SetStateLength("Death", 0.5f).SetStateLength("Resheath", 0.2f)
             .SetStateLength("Dash", 0.3f).AddEvent("Dash", 0f, "ApplyDashForce")
             .SetStateLength("NormalAttack", 0.4f).AddEvent("NormalAttack", 0.15f, "ExecuteSkill");
@@ -44,6 +44,7 @@ public static partial class Scenes
         GameObject normalAttack = Make("NormalAttack", skills.transform);
         BoxCollider2D hitbox = normalAttack.AddComponent<BoxCollider2D>();
         hitbox.isTrigger = true;
+        hitbox.enabled = false;
         hitbox.size = new Vector2(1.5f, 1.5f);
         hitbox.offset = new Vector2(1f, 1f);
         Skill attack = Add<NormalAttack>(normalAttack, ("Collider", hitbox), ("_skillName", "NormalAttack"),

@@ -19,6 +19,7 @@ public static partial class Scenes
         Engine.RegisterScene("MainMenu", BuildMainMenu);
         Engine.RegisterScene("Room000", BuildRoom000);
         Engine.RegisterScene("DeathMenu", BuildDeathMenu);
+        Engine.RegisterScene(Room001, BuildRoom001);
     }
 
     /// <summary>One line of what the game is doing, printed after each step of the start.</summary>
@@ -63,7 +64,7 @@ public static partial class Scenes
     private static void BuildRoom000()
     {
         Ground(-20f, 0f, 60f, 2f);
-        Player(Vector2.zero);
+        _roomPlayer = Player(Vector2.zero);
         AddRoomMenus();
         AddRoomWorld();
     }
@@ -74,11 +75,11 @@ public static partial class Scenes
 
     private static void BuildMainMenu()
     {
-        Make("MenuCanvas", null, "MenuCanvas");
+        MainMenuScene();
     }
 
     private static void BuildDeathMenu()
     {
-        Make("DeathMenu");
+        DeathMenuScene();
     }
 }

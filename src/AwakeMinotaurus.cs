@@ -75,7 +75,6 @@ public class AwakeMinotaurus : MonoBehaviour, ITriggerable
                 //when the breakfree animation is about to finish change the gameobject
                 if (Time.time > _activationTimeStamp)
                 {
-                    _triggered = false;
                     _minotaurusToActivate.SetActive(true);
                     // Hides the cutscene sprite with zero alpha instead of deactivating, so this
                     // object keeps running Update until the 8 second cleanup.

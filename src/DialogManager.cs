@@ -91,6 +91,10 @@ public class DialogManager : MonoBehaviour
 
     void Update()
     {
+        if (_dialogContainer == null)
+        {
+            return;
+        }
         if (_player0Input.GetButtonDown("Skip") && _dialogContainer != null)
         {
             // Skip ends the whole dialog, whatever sentences remain.
@@ -248,6 +252,7 @@ public class DialogManager : MonoBehaviour
         }
         PauseManager.Instance.ResumeAllEntities();
         _dialogFinished = true;
+        _dialogContainer = null;
         ResetDialogObject();
     }
 

@@ -22,6 +22,7 @@ public class DialogTrigger : MonoBehaviour
                 return;
             }
             DialogManager.Instance.StartDialog(dialog);
+            InputManager.Instance.ChangeStateTo(GameState.Dialog);
             _active = true;
         }
     }

@@ -9,7 +9,7 @@ public class Entrance : MonoBehaviour
     [SerializeField] private bool _applyEntranceForce = false;
     [SerializeField] private Vector2 _entranceForceRight = new Vector2(10, 15);
     [SerializeField] private Vector2 _entranceForceLeft = new Vector2(10, 15);
-    private Vector2 _entranceForce = new Vector2(10, 15);
+    private Vector2 _entranceForce = Vector2.zero;
     [SerializeField] private float _entranceForceTime = 0.5f;
     [Range(-1, 1)][SerializeField] private float _floorDifference = 0;
     private float _startTime = -1;

@@ -404,7 +404,7 @@ public class Golem : MonoBehaviour
                 // attacks with no body skill, none ever starts, so the sent command is taken as
                 // the start instead.
                 if (_isInAttackState ||
-                    (!_atkHasBodySkill[_currentAttack] && haveAttackForExecution && _attackCommandGiven))
+                    (haveAttackForExecution && !_atkHasBodySkill[_currentAttack] && _attackCommandGiven))
                 {
                     ChangeBehaviourTo(GolemBehaviour.Attack);
                     _attackCommandGiven = false;
@@ -985,7 +985,7 @@ public class Golem : MonoBehaviour
         fistScript.gameObject.SetActive(false);
         fistScript.transform.position = position;
 
-        HailOfRocks hail = fistScript.GetComponentInChildren<HailOfRocks>();
+        HailOfRocks hail = fistScript.GetComponentInChildren<HailOfRocks>(true);
         hail._spawnPosLeft = leftLevelBounds;
         hail._spawnPosRight = _rightLevelBounds;
         hail._shakeCameraHandle = _shakeCamHandle;
@@ -1340,8 +1340,8 @@ public class Golem : MonoBehaviour
                 _entityController.StopMoving();
                 break;
             case Movement.MoveForeward:
+                _entityController.IsEntityMovingForeward = true;
                 _entityController.Move(_moveRight ? 1 : -1);
-                
                 break;
             case Movement.MoveBackward:
                 _entityController.IsEntityMovingForeward = false;   

@@ -42,8 +42,9 @@ public class GolemToArena : MonoBehaviour
     }
     private void Update()
     {
-        // _alreadyTriggered makes this block run only once, even though the HP check stays true.
-        if (_oldGolemController.GetCurrentHp() <= _hpThreshold && !_alreadyTriggered)
+        // _alreadyTriggered makes this block run only once, and is tested first because the old
+        // golem it destroys must not be read again.
+        if (!_alreadyTriggered && _oldGolemController.GetCurrentHp() <= _hpThreshold)
         {
             _anim.Play("Powerup");
             _alreadyTriggered = true;

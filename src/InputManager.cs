@@ -223,10 +223,10 @@ public class InputManager : MonoBehaviour
                     inputManagerInstance.ChangeStateTo(GameState.Menu);
                     InputMode = InputMode.Menu;
                     GameManager gameManagerInstance = GameManager.Instance;
-                    gameManagerInstance.menuCanvas.GetComponent<MenuMethods>().CleanUp();
                     gameManagerInstance.optionCanvas.GetComponent<OptionsMenu>().SaveSettingsAsJson();
                     gameManagerInstance.ChangeOptionsCanvasActiveState(false);
                     gameManagerInstance.ChangeMenuCanvasActiveState(true);
+                    gameManagerInstance.menuCanvas.GetComponent<MenuMethods>().CleanUp();
                     break;
                 }
                 if (InputMode != InputMode.Options)

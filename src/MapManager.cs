@@ -115,7 +115,7 @@ public class MapManager : MonoBehaviour
             // "R12_a". Every tile walks the whole collectible dictionary.
             foreach (KeyValuePair<string, bool> collectible in collectibles)
             {
-                if (collectible.Key.Contains(tileMapId))
+                if (collectible.Key.Contains(tileMapId) && collectible.Value)
                 {
                     _maskActivator.ShowOpenChestSymbol(tileMapId);
                 }

@@ -220,13 +220,13 @@ public class MenuMethods : MonoBehaviour
     {
         PauseManager.Instance.ResumeAll();
         InputManager.Instance.ChangeStateTo(GameState.InGame);
-        GameManager.Instance.ChangeMenuCanvasActiveState(false);
 
         _currentButtonIndex = 0;
         _previousSelectedButton = _currentSelectedButton;
         _currentSelectedButton = _buttons[_currentButtonIndex];
 
         SetButtonTextColor();
+        GameManager.Instance.ChangeMenuCanvasActiveState(false);
     }
 
     public void OpenOptions()

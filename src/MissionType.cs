@@ -3,4 +3,7 @@
 /// </summary>
 public enum MissionType
 {
+    Dialog,
+    Story,
+    Item
 }

@@ -3,5 +3,10 @@
 /// </summary>
 public enum Mood
 {
-    None
+    None,
+    Neutral,
+    Happy,
+    Sad,
+    Angry,
+    Surprised
 }

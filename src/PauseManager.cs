@@ -108,7 +108,7 @@ public class PauseManager : MonoBehaviour
     }
     public void PauseNpcs(bool pauseAnimation = true)
     {
-        UtilityManager.Instance.GetAllEnemies().ForEach(delegate (GameObject e)
+        UtilityManager.Instance.GetAllNpc().ForEach(delegate (GameObject e)
         {
             PauseEntity(e, pauseAnimation);
         });
@@ -181,7 +181,7 @@ public class PauseManager : MonoBehaviour
     /// </summary>
     public void ResumeNpcs()
     {
-        UtilityManager.Instance.GetAllEnemies().ForEach(delegate (GameObject e)
+        UtilityManager.Instance.GetAllNpc().ForEach(delegate (GameObject e)
         {
             ResumeEntity(e);
         });

@@ -91,7 +91,7 @@ public class Skeleton : MonoBehaviour
                         _currentBehaviour = SkeletonBehaviour.Attack;
                         // Stops the patrol step from Idle() this frame so the skeleton stands
                         // still while attacking.
-                        _entityController.StopMoving();
+                        _entityController.StopMoving(true);
                     }
 
                     break;

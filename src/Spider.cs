@@ -106,7 +106,7 @@ public class Spider : MonoBehaviour
                 if (IsPlayerInRange())
                 {
                     _currentBehaviour = SpiderBehaviour.Attack;
-                    _entityController.StopMoving();
+                    _entityController.StopMoving(true);
                 }
                 break;
 
@@ -139,7 +139,7 @@ public class Spider : MonoBehaviour
                 }
                 else
                 {
-                    _entityController.StopMoving();
+                    _entityController.StopMoving(true);
                     _downCommand = true;
 
                     // Clearing the flag makes Idle() pick a new distance and base height on its
@@ -183,7 +183,7 @@ public class Spider : MonoBehaviour
         }
         else
         {
-            _entityController.StopMoving();
+            _entityController.StopMoving(true);
             _downCommand = false;
 
             _initCommand = false;
@@ -209,7 +209,7 @@ public class Spider : MonoBehaviour
         }
         else
         {
-            _entityController.StopMoving();
+            _entityController.StopMoving(true);
             _downCommand = true;
 
             _initCommand = false;

@@ -227,6 +227,8 @@ public class TheRealPhysics : MonoBehaviour
 
     private void Update()
     {
+        if (_isMovementTestingEnabled)
+            DEBUG_ProcessInput();
     }
 
     private void DEBUG_ProcessInput()
@@ -484,13 +486,13 @@ public class TheRealPhysics : MonoBehaviour
                 this._groundPoints.Add(hit.point);
                 
                 // Keeps the highest hit as a provisional floor. Only that hit can mark a platform
-                // as standing ground, and only when it is within half a body height (+EPSILON) of
-                // the ray origin.
+                // as standing ground, and only when it is at most at the feet (+EPSILON), which lie
+                // 1.5 half heights below the ray origin.
                 if (_nextBlockingFloorHeight < hit.point.y)
                 {
                     _nextBlockingFloorHeight = hit.point.y;
 
-                    if (hit.distance <= _yExtents + EPSILON) //+ eps to add safety
+                    if (hit.distance <= _yExtents * 1.5f + EPSILON) //+ eps to add safety
                        _newReferenceSystem = hit.collider.transform;
                 }
             }

@@ -113,6 +113,7 @@ namespace UnityEngine
             }
 
             copy.name = source.name + "(Clone)";
+            copy.transform._parent = null; // CopyFields copied the original's parent; a clone starts as a root.
             if (parent != null) copy.transform.SetParent(parent, position == null);
             if (position != null) copy.transform.position = position.Value;
             if (rotation != null) copy.transform.rotation = rotation.Value;
@@ -155,29 +156,51 @@ namespace UnityEngine
                 {
                     bool serialized = f.IsPublic ? !f.IsNotSerialized : f.IsDefined(typeof(SerializeField));
                     if (!engineType && !serialized) continue;
-                    f.SetValue(to, Remap(f.GetValue(from), map));
+                    f.SetValue(to, Remap(f.GetValue(from), map, !engineType));
                 }
             }
         }
 
-        private static object Remap(object value, Dictionary<object, object> map)
+        /// <summary>
+        /// References into the copied hierarchy are redirected; arrays and lists are copied. With copySerializable
+        /// (a game script's field), objects of [Serializable] game classes are copied too, as the engine's serializer
+        /// gives every clone its own.
+        /// </summary>
+        private static object Remap(object value, Dictionary<object, object> map, bool copySerializable = false)
         {
             if (value == null) return null;
             if (map.TryGetValue(value, out object mapped)) return mapped;
             if (value is Array array && !(value is string))
             {
                 var copy = (Array)array.Clone();
-                for (int i = 0; i < copy.Length; i++) copy.SetValue(Remap(copy.GetValue(i), map), i);
+                for (int i = 0; i < copy.Length; i++) copy.SetValue(Remap(copy.GetValue(i), map, copySerializable), i);
                 return copy;
             }
             if (value is IList list && value.GetType().IsGenericType)
             {
                 var copy = (IList)Activator.CreateInstance(value.GetType());
-                foreach (object item in list) copy.Add(Remap(item, map));
+                foreach (object item in list) copy.Add(Remap(item, map, copySerializable));
+                return copy;
+            }
+            Type type = value.GetType();
+            if (copySerializable && type.IsClass && !(value is Object) && (type.Attributes & TypeAttributes.Serializable) != 0
+                && !(type.Namespace ?? "").StartsWith("System"))
+            {
+                object copy = MemberwiseCloneMethod.Invoke(value, null);
+                for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
+                {
+                    foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        f.SetValue(copy, Remap(f.GetValue(value), map, true));
+                    }
+                }
                 return copy;
             }
             return value;
         }
+
+        private static readonly MethodInfo MemberwiseCloneMethod =
+            typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
     }
 
     public class Component : Object
@@ -895,7 +918,9 @@ namespace StandIn
             }
             SceneManager.SetActive(name);
             Build(_scenes[name]);
-            SceneManager.RaiseLoaded();
+            Guard(SceneManager.RaiseLoaded);
+            // What the load destroyed (a duplicate removing itself in Awake) is gone before Start and the frame.
+            RunDestroys();
         }
     }
 
