@@ -1,4 +1,3 @@
-using System.Linq;
 using FMODUnity;
 using StandIn;
 using UnityEngine;
@@ -74,14 +73,14 @@ public class BossTests : EngineTest
     [Fact]
     public void TheMinotaurusShockwaveSendsAnEarthShockwaveAlongTheGround()
     {
-        Bosses.MinotaurusFight fight = BuildMinotaurus(3f, 6f, true);
+        Bosses.MinotaurusFight fight = BuildMinotaurus(3.5f, 6f, true);
         Serialized.Set(fight.Boss, "_waitTimeAfterWakingUp", 0.5f);
         Serialized.Set(fight.Boss, "_probabilityOfNormalAttack", 0);
         Serialized.Set(fight.Boss, "_probabilityOfSideSlash", 0);
         Serialized.Set(fight.Boss, "_probabilityOfShockwave", 100);
         Serialized.Set(fight.Boss, "_chanceOfConsecutivAttack", 1f);
 
-        Assert.True(StepUntil(() => Object.FindObjectOfType<EarthShockwave>() != null, 240), "no shockwave was sent");
+        Assert.True(StepUntil(() => Object.FindObjectOfType<EarthShockwave>() != null, 90), "no shockwave was sent");
         EarthShockwave wave = Object.FindObjectOfType<EarthShockwave>();
         Assert.Equal("Shockwave", State(fight.Boss));
         Assert.Equal(fight.Boss.transform.position.x - 2.5f, wave.transform.position.x, 2);
@@ -194,17 +193,33 @@ public class BossTests : EngineTest
         Assert.Empty(Engine.Exceptions);
     }
 
+    [Theory]
+    [InlineData("DoublePunch", false, "Punch")]
+    [InlineData("Claw", false, "Claw")]
+    [InlineData("FireDoublePunch", true, "FirePunch")]
+    [InlineData("FireClaw", true, "FireClaw")]
+    [InlineData("FireHoming", true, "FireHoming")]
+    [InlineData("FireShockwave", true, "FireGroundslam")]
+    public void EachFistAttackReachesThePlayerInFront(string attack, bool fireMode, string fistSkill)
+    {
+        Bosses.GolemFight fight = BuildGolem(5f, 40);
+        if (fireMode) fight.Golem.GetComponent<EntityController>().Stats.Health = 19;
+        Bosses.Decisive(fight.Golem);
+        Serialized.Set(fight.Golem, "_consecutiveAttackProbability", 1f);
+        Bosses.OnlyAttacks(fight.Golem, attack);
+
+        Assert.True(StepUntil(() => State(fight.FistRight) == fistSkill, 300), "the front fist never ran " + fistSkill);
+        Assert.True(StepUntil(() => Health(fight.Player) < 5, 300), attack + " never hit the player");
+        Assert.Empty(Engine.Exceptions);
+    }
+
     [Fact]
     public void AGolemWithNoPossibleAttackWaitsAndAttacksOnceOneIsPossible()
     {
-        Bosses.GolemFight fight = null;
-        Engine.Build(() =>
-        {
-            fight = Bosses.GolemRoom(11f, 20, false);
-            fight.Golem = Bosses.Golem("Golem", Vector2.zero, 20, fight, false);
-        });
+        Bosses.GolemFight fight = BuildGolem(11f, 20);
         fight.Golem.GetComponent<EntityController>().Stats.Health = 5;
-        Serialized.Set(fight.Golem, "_fistsSpawnedAtStart", true);
+        fight.FistRight.GetComponent<EntityController>().ReceiveDamage(10);
+        fight.FistLeft.GetComponent<EntityController>().ReceiveDamage(10);
         Bosses.Decisive(fight.Golem);
         Serialized.Set(fight.Golem, "_consecutiveAttackProbability", 1f);
         fight.Golem.GetComponentInChildren<SwitchToFireMode>().GlobalCooldown = 1f;

@@ -61,20 +61,19 @@ public static class Bosses
         public Golem ArenaGolem;
         public GameObject Platforms;
         public GameObject Stones;
-        public BossBarUI Bar;
     }
 
     // ---------------------------------------------------------------- shared pieces
 
     /// <summary>The music player, tagged as the scripts look it up; only the boss and area tracks are set.</summary>
-    public static AudioManager Audio()
+    private static AudioManager Audio()
     {
         GameObject go = Scenes.Make("AudioManager", null, "AudioManager");
         return Scenes.Add<AudioManager>(go, ("_bossMusicPath", BossMusic), ("_forestMusicPath", "event:/Music/Forest"));
     }
 
     /// <summary>The virtual camera with its noise module and the ShakeCam that drives it.</summary>
-    public static ShakeCam CameraShake(out CinemachineBasicMultiChannelPerlin noise)
+    private static ShakeCam CameraShake(out CinemachineBasicMultiChannelPerlin noise)
     {
         GameObject cam = Scenes.Make("VirtualCamera");
         CinemachineVirtualCamera virtualCamera = cam.AddComponent<CinemachineVirtualCamera>();
@@ -83,7 +82,7 @@ public static class Bosses
     }
 
     /// <summary>Objects kept as prefab assets: their holder is inactive, an instance of one is active.</summary>
-    public static GameObject PrefabHolder()
+    private static GameObject PrefabHolder()
     {
         GameObject holder = Scenes.Make("Prefabs");
         holder.SetActive(false);
@@ -224,20 +223,19 @@ public static class Bosses
     {
         EntityController boss = Entity("Minotaurus", null, position, new Vector2(3f, 3f), 20, false, WalkerStates);
         GameObject root = boss.gameObject;
-        Serialized.Set(root.GetComponent<EntityStats>(), "Damage", 1);
 
-        Skill<NormalAttack>(boss, 1, 0.5f, ("Collider", Box(Scenes.Make("NormalAttackBox", root.transform),
-            new Vector2(1.5f, 1.5f), new Vector2(2.5f, 2f))), ("_enemyKnockback", new List<ForceOverTime> { Push(4f) }));
+        Hitbox(Skill<NormalAttack>(boss, 1, 0.5f, ("_enemyKnockback", new List<ForceOverTime> { Push(4f) })),
+            new Vector2(1.5f, 1.5f), new Vector2(2.5f, 2f));
         Shockwave shockwave = Skill<Shockwave>(boss, 1, 1f, ("_camHandle", shake), ("_shockwavePrefab", wavePrefab),
             ("_shockwaveSound", "event:/Boss/MinotaurusShockwave"));
-        Serialized.Set(shockwave, "Collider", Box(shockwave.gameObject, new Vector2(1.5f, 0.5f), new Vector2(2.5f, 1f)));
+        Hitbox(shockwave, new Vector2(1.5f, 0.5f), new Vector2(2.5f, 1f));
         Serialized.Set(shockwave, "_shockwaveSpawnMarker", Point(shockwave.transform, "SpawnMarker", 2.5f, 0f).gameObject);
-        SideSlash slash = Skill<SideSlash>(boss, 1, 0.5f, ("_enemyKnockback", new List<ForceOverTime> { Push(5f) }));
-        Serialized.Set(slash, "Collider", Box(slash.gameObject, new Vector2(1.5f, 1f), new Vector2(3f, 2f)));
-        Chomp chomp = Skill<Chomp>(boss, 1, 0.5f, ("_enemyKnockback", new List<ForceOverTime> { Push(6f) }));
-        Serialized.Set(chomp, "Collider", Box(chomp.gameObject, new Vector2(1.8f, 1.5f), new Vector2(2f, 1.5f)));
-        ChargeAttack charge = Skill<ChargeAttack>(boss, 2, 1f, ("_enemyKnockback", new List<ForceOverTime> { Push(8f) }));
-        Serialized.Set(charge, "Collider", Box(charge.gameObject, new Vector2(1.8f, 1f), new Vector2(1.5f, 1.5f)));
+        Hitbox(Skill<SideSlash>(boss, 1, 0.5f, ("_enemyKnockback", new List<ForceOverTime> { Push(5f) })),
+            new Vector2(1.5f, 1f), new Vector2(3f, 2f));
+        Hitbox(Skill<Chomp>(boss, 1, 0.5f, ("_enemyKnockback", new List<ForceOverTime> { Push(6f) })),
+            new Vector2(1.8f, 1.5f), new Vector2(2f, 1.5f));
+        Hitbox(Skill<ChargeAttack>(boss, 2, 1f, ("_enemyKnockback", new List<ForceOverTime> { Push(8f) })),
+            new Vector2(1.8f, 1f), new Vector2(1.5f, 1.5f));
 
         boss.Anim.SetStateLength("Death", 1f)
             .SetStateLength("NormalAttack", 0.8f).AddEvent("NormalAttack", 0.4f, "ExecuteSkill")
@@ -287,7 +285,7 @@ public static class Bosses
     /// entities (placed at its shoulders, or spawned when fistsAtStart is false). Body skills: MultipleShockwaves,
     /// FireMultipleShockwave, ThrowRocks and the two mode switches. Below half health it turns to fire mode.
     /// </summary>
-    public static Golem Golem(string name, Vector2 position, int health, GolemFight fight, bool fistsAtStart)
+    private static Golem Golem(string name, Vector2 position, int health, GolemFight fight, bool fistsAtStart)
     {
         EntityController golem = Entity(name, fight.EnemyContainer.transform, position, new Vector2(3f, 5f), health, false,
             WalkerStates);
@@ -304,20 +302,19 @@ public static class Bosses
             left = Fist(name + "FistLeft", fight.EnemyContainer.transform, backShoulder.position, fight, true);
         }
 
-        MultipleShockwaves shockwaves = Skill<MultipleShockwaves>(golem, 1, 2f, ("_shockwavePrefab", fight.ShockwavePrefab),
-            ("_camHandle", fight.Shake));
-        Serialized.Set(shockwaves, "Collider", Box(shockwaves.gameObject, new Vector2(0f, 0.75f), new Vector2(7f, 1.5f)));
-        Serialized.Set(shockwaves, "_shockwaveSpawnMarkers", new List<GameObject>
+        // The slam around the golem and the two ground waves it sends, in stone and in fire.
+        foreach (Skill waves in new Skill[]
         {
-            Point(shockwaves.transform, "MarkerFront", 3.5f, 0f).gameObject, Point(shockwaves.transform, "MarkerBack", -3.5f, 0f).gameObject
-        });
-        FireMultipleShockwave fireShockwaves = Skill<FireMultipleShockwave>(golem, 2, 2f,
-            ("_shockwavePrefab", fight.ShockwavePrefab), ("_camHandle", fight.Shake));
-        Serialized.Set(fireShockwaves, "Collider", Box(fireShockwaves.gameObject, new Vector2(0f, 0.75f), new Vector2(7f, 1.5f)));
-        Serialized.Set(fireShockwaves, "_shockwaveSpawnMarkers", new List<GameObject>
+            Skill<MultipleShockwaves>(golem, 1, 2f, ("_shockwavePrefab", fight.ShockwavePrefab), ("_camHandle", fight.Shake)),
+            Skill<FireMultipleShockwave>(golem, 2, 2f, ("_shockwavePrefab", fight.ShockwavePrefab), ("_camHandle", fight.Shake))
+        })
         {
-            Point(fireShockwaves.transform, "MarkerFront", 3.5f, 0f).gameObject, Point(fireShockwaves.transform, "MarkerBack", -3.5f, 0f).gameObject
-        });
+            Hitbox(waves, new Vector2(0f, 0.75f), new Vector2(7f, 1.5f));
+            Serialized.Set(waves, "_shockwaveSpawnMarkers", new List<GameObject>
+            {
+                Point(waves.transform, "MarkerFront", 3.5f, 0f).gameObject, Point(waves.transform, "MarkerBack", -3.5f, 0f).gameObject
+            });
+        }
         ThrowRocks throwRocks = Skill<ThrowRocks>(golem, 1, 1f, ("_rock", fight.RockPrefab),
             ("_rockSprites", new List<Sprite> { new Sprite { name = "Rock" } }));
         Serialized.Set(throwRocks, "_spawnPos", Point(throwRocks.transform, "SpawnPos", 1.5f, 4f));
@@ -393,7 +390,8 @@ public static class Bosses
         Serialized.Set(firePunch, "_particles", new List<ParticleSystem> { Particles(firePunch.transform, "Flames") });
         Hitbox(Skill<Claw>(fist, 1, 0.5f, ("_enemyKnockback", knockback)), new Vector2(1f, 0f), new Vector2(2f, 1.5f));
         FireClaw fireClaw = Skill<FireClaw>(fist, 2, 0.5f, ("_enemyKnockback", knockback));
-        Hitbox(fireClaw, new Vector2(1f, 0f), new Vector2(2f, 1.5f));
+        // The fire claw stays at the shoulder and sprays its flames forward and down.
+        Hitbox(fireClaw, new Vector2(2.5f, -1.5f), new Vector2(5f, 4f));
         Serialized.Set(fireClaw, "_sprayParticles", new List<ParticleSystem> { Particles(fireClaw.transform, "Spray") });
         Groundslam slam = Skill<Groundslam>(fist, 1, 0.5f, ("_enemyKnockback", knockback));
         Hitbox(slam, new Vector2(0f, -0.3f), new Vector2(2f, 1.2f));
