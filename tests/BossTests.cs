@@ -254,47 +254,39 @@ public class BossTests : EngineTest
     [Fact]
     public void AtLowHealthGolemToArenaMovesTheFightToTheArena()
     {
-        string original = Bosses.ResourcesWithHeart(System.IO.Path.Combine(DataPath, "Resources"));
-        try
+        Bosses.GolemFight fight = null;
+        Engine.Build(() =>
         {
-            Bosses.GolemFight fight = null;
-            Engine.Build(() =>
-            {
-                fight = Bosses.GolemRoom(2.5f, 11);
-                Bosses.Arena(fight);
-            });
-            Bosses.Decisive(fight.ArenaGolem);
-            Serialized.Set(fight.Golem, "_attackProbability", 0f);
-            GameObject oldGolem = fight.Golem.gameObject;
-            Step(10);
+            fight = Bosses.GolemRoom(2.5f, 11);
+            Bosses.Arena(fight);
+        });
+        Bosses.Decisive(fight.ArenaGolem);
+        Serialized.Set(fight.Golem, "_attackProbability", 0f);
+        GameObject oldGolem = fight.Golem.gameObject;
+        Step(10);
 
-            Hold("MoveHorizontal=-1");
-            Hold("Attack");
-            Assert.True(StepUntil(() => oldGolem == null, 30), "the first golem stayed");
-            Assert.Equal(0, Health(fight.FistRight.gameObject));
-            Assert.Equal(0, Health(fight.FistLeft.gameObject));
-            Assert.Equal("Powerup", fight.ToArena.GetComponent<Animator>().CurrentStateName);
+        Hold("MoveHorizontal=-1");
+        Hold("Attack");
+        Assert.True(StepUntil(() => oldGolem == null, 30), "the first golem stayed");
+        Assert.Equal(0, Health(fight.FistRight.gameObject));
+        Assert.Equal(0, Health(fight.FistLeft.gameObject));
+        Assert.Equal("Powerup", fight.ToArena.GetComponent<Animator>().CurrentStateName);
 
-            Assert.True(StepUntil(() => fight.ArenaGolem.gameObject.activeSelf, 70), "the arena golem never came");
-            Assert.True(fight.FistRight == null && fight.FistLeft == null, "the dead fists stayed");
-            Assert.True(StepUntil(() => Object.FindObjectOfType<SpawnGolemHand>() != null, 60), "the arena golem spawned no fist");
-            SpawnGolemHand hand = Object.FindObjectOfType<SpawnGolemHand>();
-            Assert.Equal(35, fight.ArenaGolem.GetComponent<EntityController>().GetCurrentHp());
-            Assert.True(StepUntil(() => Object.FindObjectOfType<Heart>() != null, 70), "no heart dropped");
-            Assert.True(StepUntil(() => Object.FindObjectOfType<GolemFist>() != null, 60), "the new fist never appeared");
+        Assert.True(StepUntil(() => fight.ArenaGolem.gameObject.activeSelf, 70), "the arena golem never came");
+        Assert.True(fight.FistRight == null && fight.FistLeft == null, "the dead fists stayed");
+        Assert.True(StepUntil(() => Object.FindObjectOfType<SpawnGolemHand>() != null, 60), "the arena golem spawned no fist");
+        SpawnGolemHand hand = Object.FindObjectOfType<SpawnGolemHand>();
+        Assert.Equal(35, fight.ArenaGolem.GetComponent<EntityController>().GetCurrentHp());
+        Assert.True(StepUntil(() => Object.FindObjectOfType<Heart>() != null, 70), "no heart dropped");
+        Assert.True(StepUntil(() => Object.FindObjectOfType<GolemFist>() != null, 60), "the new fist never appeared");
 
-            Assert.True(StepUntil(() => fight.Platforms == null, 90), "the platforms stayed");
-            Assert.All(fight.Stones.GetChilds(), stone => Assert.True(stone.activeSelf));
-            Assert.Equal(-7.5f, fight.Stones.transform.GetChild(0).position.x, 2);
-            Assert.Equal(0f, fight.Stones.transform.GetChild(0).position.y, 2);
-            Assert.True(StepUntil(() => fight.ToArena == null, 60), "GolemToArena stayed");
-            Assert.False(hand.gameObject.activeSelf);
-            Assert.Empty(Engine.Exceptions);
-        }
-        finally
-        {
-            Resources.RootFolder = original;
-        }
+        Assert.True(StepUntil(() => fight.Platforms == null, 90), "the platforms stayed");
+        Assert.All(fight.Stones.GetChilds(), stone => Assert.True(stone.activeSelf));
+        Assert.Equal(-7.5f, fight.Stones.transform.GetChild(0).position.x, 2);
+        Assert.Equal(0f, fight.Stones.transform.GetChild(0).position.y, 2);
+        Assert.True(StepUntil(() => fight.ToArena == null, 60), "GolemToArena stayed");
+        Assert.False(hand.gameObject.activeSelf);
+        Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]

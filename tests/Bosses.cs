@@ -596,30 +596,6 @@ public static class Bosses
     }
 
     /// <summary>
-    /// Points Resources at a copy of the game's folder that also holds an Items/Heart prefab (a Heart with a trigger
-    /// box) when the game ships none, so a heart drop can load it. Returns the folder to point back to.
-    /// </summary>
-    public static string ResourcesWithHeart(string folder)
-    {
-        string original = Resources.RootFolder;
-        foreach (string file in Directory.GetFiles(original, "*", SearchOption.AllDirectories))
-        {
-            string copy = Path.Combine(folder, Path.GetRelativePath(original, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(copy));
-            File.Copy(file, copy);
-        }
-        string heart = Path.Combine(folder, "Items", "Heart.prefab.json");
-        if (!File.Exists(heart))
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(heart));
-            File.WriteAllText(heart, "{ \"components\": [ { \"type\": \"BoxCollider2D\", \"fields\": { \"_isTrigger\": true } },"
-                + " { \"type\": \"Heart\" } ] }");
-        }
-        Resources.RootFolder = folder;
-        return original;
-    }
-
-    /// <summary>
     /// A stone bomb hanging at (x, top) from a vine on the ground at vineX: when the vine burns (a fire or slam hits
     /// it) it sends "drop" and the stone falls to (x, bottom).
     /// </summary>
