@@ -10,11 +10,6 @@ public class Appear : Skill
     [SerializeField] private List<SpriteRenderer> _bodyRenderers = new List<SpriteRenderer>();
     [SerializeField] private BoxCollider2D _bodyCollider;
 
-    public override bool CanExecute()
-    {
-        return base.CanExecute();
-    }
-
     private void Show()
     {
         foreach (SpriteRenderer bodyRenderer in _bodyRenderers)
