@@ -227,14 +227,6 @@ namespace Rewired
             return Answers(actionName) ? StandIn.HostInput.Axis(actionName) : 0f;
         }
 
-        /// <summary>
-        /// Host side: whether a map category of this player is enabled.
-        /// </summary>
-        public bool IsCategoryEnabled(string categoryName)
-        {
-            return _enabledCategories.Contains(categoryName);
-        }
-
         internal void SetCategoryEnabled(bool state, string categoryName)
         {
             if (!ReInput.Categories.ContainsKey(categoryName))

@@ -256,8 +256,7 @@ namespace UnityEngine
 
     /// <summary>
     /// Queries and the step. Simulate moves the bodies; DispatchTriggers sends OnTriggerEnter2D/Stay2D/Exit2D.
-    /// Queries see every enabled collider on an active object, triggers too. The host may switch layer pairs off
-    /// with IgnoreLayerCollision (the project's collision matrix; kept across resets).
+    /// Queries see every enabled collider on an active object, triggers too.
     /// </summary>
     public static class Physics2D
     {
@@ -268,18 +267,11 @@ namespace UnityEngine
         private const float Tolerance = 1e-3f;
         private const float OneWayTolerance = 0.02f;
 
-        private static readonly bool[,] _ignoredLayers = new bool[32, 32];
         private static Dictionary<(int, int), (Collider2D a, Collider2D b)> _touching = new Dictionary<(int, int), (Collider2D, Collider2D)>();
 
         static Physics2D()
         {
             StandIn.Engine.ResetHooks += () => _touching.Clear();
-        }
-
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
-        {
-            _ignoredLayers[layer1, layer2] = ignore;
-            _ignoredLayers[layer2, layer1] = ignore;
         }
 
         /// <summary>The nearest hit along the ray (direction is normalized); a ray starting inside a box hits it at 0.</summary>
@@ -346,7 +338,7 @@ namespace UnityEngine
                     Rigidbody2D bodyA = a.attachedRigidbody, bodyB = b.attachedRigidbody;
                     if (bodyA == null && bodyB == null) continue;
                     if (bodyA != null && bodyA == bodyB) continue;
-                    if (Ignored(a, b) || !a.WorldBox().Overlaps(b.WorldBox())) continue;
+                    if (!a.WorldBox().Overlaps(b.WorldBox())) continue;
                     now[Key(a, b)] = (a, b);
                 }
             }
@@ -410,7 +402,6 @@ namespace UnityEngine
             {
                 foreach (Collider2D other in solid)
                 {
-                    if (Ignored(mine, other)) continue;
                     Aabb a = mine.WorldBox();
                     Aabb b = other.WorldBox();
                     float penetrationX = Math.Min(a.MaxX, b.MaxX) - Math.Max(a.MinX, b.MinX);
@@ -532,12 +523,6 @@ namespace UnityEngine
         }
 
         private static bool InMask(int mask, int layer) => layer >= 0 && layer < 32 && (mask & (1 << layer)) != 0;
-
-        private static bool Ignored(Collider2D a, Collider2D b)
-        {
-            int layerA = a.gameObject.layer, layerB = b.gameObject.layer;
-            return layerA >= 0 && layerA < 32 && layerB >= 0 && layerB < 32 && _ignoredLayers[layerA, layerB];
-        }
     }
 
     /// <summary>A world-space axis-aligned box.</summary>

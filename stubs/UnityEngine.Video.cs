@@ -35,17 +35,6 @@ namespace UnityEngine.Video
             _isPlaying = true;
         }
 
-        public void Pause()
-        {
-            _isPlaying = false;
-        }
-
-        public void Stop()
-        {
-            _isPlaying = false;
-            _time = 0;
-        }
-
         private void OnEnable()
         {
             if (_playOnAwake)

@@ -706,15 +706,11 @@ namespace UnityEngine
 
         public static float time { get; internal set; }
 
-        public static float unscaledTime { get; internal set; }
-
         public static float timeScale { get; set; } = 1f;
 
         public static float unscaledDeltaTime { get; internal set; }
 
         public static float fixedDeltaTime { get; set; } = 0.02f;
-
-        public static float fixedTime { get; internal set; }
 
         public static int frameCount { get; internal set; }
 
@@ -787,7 +783,7 @@ namespace StandIn
             Exceptions.Clear();
             QuitRequested = false;
             _fixedAccumulator = 0f;
-            Time.time = Time.unscaledTime = Time.fixedTime = 0f;
+            Time.time = 0f;
             Time._deltaTime = Time.unscaledDeltaTime = 0f;
             Time.timeScale = 1f;
             Time.frameCount = 0;
@@ -809,7 +805,6 @@ namespace StandIn
         {
             Time.frameCount++;
             Time.unscaledDeltaTime = FrameTime;
-            Time.unscaledTime += FrameTime;
             Time._deltaTime = FrameTime * Time.timeScale;
             Time.time += Time._deltaTime;
             HostInput.BeginFrame();
@@ -821,7 +816,6 @@ namespace StandIn
             while (_fixedAccumulator >= Time.fixedDeltaTime - 1e-6f)
             {
                 _fixedAccumulator -= Time.fixedDeltaTime;
-                Time.fixedTime += Time.fixedDeltaTime;
                 Time._inFixedStep = true;
                 try
                 {
