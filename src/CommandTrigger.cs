@@ -62,8 +62,8 @@ public class CommandTrigger : MonoBehaviour
         foreach (DialogCommandConatiner d in _dialogCommands)
         {
             commandList.Add(d);
-            // Dialog containers are kept in _dialogCommands order, which RegisterCommands relies
-            // on when it indexes them by a running counter.
+            // Dialog containers are kept in _dialogCommands order, so each command's container
+            // stands at its own index.
             _dialogContainers.Add(manager.StartMission(d.MissionId, d.MissionType));
         }
 
@@ -113,8 +113,6 @@ public class CommandTrigger : MonoBehaviour
     private void RegisterCommands(GameObject obj)
     {
         EventManager eventManager = EventManager.Instance;
-        //This counter is needed for dialogs
-        int dialogCommandCounter = 0;
 
         //go through all commands in the specified execution order
         foreach (CommandContainer c in _orderdByCommandOrder)
@@ -127,11 +125,7 @@ public class CommandTrigger : MonoBehaviour
                     eventManager.RegisterMoveCommand(m.Distance, m.MoveValue, obj);
                     break;
                 case CommandType.Dialog:
-                    // Relies on dialogs keeping their relative order after sorting; since OrderBy
-                    // is stable, the n-th Dialog command met here is the n-th entry of
-                    // _dialogCommands.
-                    eventManager.RegisterDialogCommandWithContainer(_dialogContainers[dialogCommandCounter], obj);
-                    dialogCommandCounter++;
+                    eventManager.RegisterDialogCommandWithContainer(_dialogContainers[_dialogCommands.IndexOf((DialogCommandConatiner)c)], obj);
                     break;
                 case CommandType.CameraPoint:
                     CameraPointCommandConatiner cConc = (CameraPointCommandConatiner)c;

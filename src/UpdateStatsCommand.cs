@@ -1,8 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Applies a stat change once per UpdateCommand call; it never sets the finished flag, so a runner
-/// waiting on FinsihedCommand keeps calling it and the change repeats.
+/// Applies a stat change once, then reports itself finished.
 /// </summary>
 public class UpdateStatsCommand : ICommand
 {
@@ -36,6 +35,7 @@ public class UpdateStatsCommand : ICommand
         {
             HandleMaxStats();
         }
+        _finished = true;
     }
 
     private void HandleCurrentStats()

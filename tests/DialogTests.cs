@@ -272,4 +272,32 @@ public class DialogTests : EngineTest
         Assert.Equal(Vector3.zero, camPoint.localPosition);
         Assert.Empty(Engine.Exceptions);
     }
+
+    [Fact]
+    public void ACutscenesDialogsPlayInTheirCommandOrderAndAStatsCommandRunsOnceBeforeTheNext()
+    {
+        Dialogs.LoadRoom(() => Dialogs.Cutscene(1f, 1f,
+            Dialogs.Command("DialogCommandConatiner", ("CommandOrder", 3), ("MissionId", "EndBeta"), ("MissionType", MissionType.Story)),
+            Dialogs.Command("DialogCommandConatiner", ("CommandOrder", 2), ("MissionId", "Intro"), ("MissionType", MissionType.Story))));
+        WalkTo(0.6f);
+        for (int i = 0; i < 120 && Dialogs.Box() == null; i++) Step();
+        Step();
+        Assert.Equal("A loud rumble echoes through the cave.", Sentence());
+        Press("Skip");
+        Step(60);
+        Assert.StartsWith("The beast is gone", Sentence());
+        Press("Skip");
+        Step(60);
+
+        GameObject player = GameObject.FindGameObjectWithTag("Player");
+        EntityController controller = player.GetComponent<EntityController>();
+        int maxHealth = controller.Stats.MaxHealth;
+        float start = player.transform.position.x;
+        player.GetComponent<ScriptedPlayerControl>().RegisterCommand(new UpdateStatsCommand(StatsType.Health, 1, false, player));
+        EventManager.Instance.RegisterMoveCommand(2f, 1f, player);
+        Step(90);
+        Assert.Equal(maxHealth + 1, controller.Stats.MaxHealth);
+        Assert.InRange(player.transform.position.x - start, 1.9f, 2.5f);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
