@@ -84,6 +84,7 @@ public class MainMenu : MonoBehaviour
         _menuCanvas = GameObject.FindGameObjectWithTag("MenuCanvas");
 
         _optionCanvas = GameObject.FindGameObjectWithTag("OptionsCanvas");
+        Screen.fullScreen = true;
         // Settings are loaded before the canvas is hidden so they take effect without opening
         // options.
         _optionCanvas?.GetComponent<OptionsMenu>()?.LoadSettingsFromJson();
@@ -108,7 +109,6 @@ public class MainMenu : MonoBehaviour
         }
 
         Cursor.visible = false;
-        Screen.fullScreen = true;
     }
 
     private void SetButtonTextColor()

@@ -435,6 +435,7 @@ public class OptionsMenu : MonoBehaviour
     private void SaveSettings()
     {
         SaveSoundSettings();
+        SaveVSync();
         SaveCurrentResoulution();
     }
 

@@ -107,6 +107,7 @@ public class MenuTests : MenuTest
         Press("SelectHorizontal=-1");       // 0.9 -> 0.8
         Press("Confirm0");
         Press("LeaveOptions");
+        Assert.Equal(0, QualitySettings.vSyncCount);
 
         JObject settings = JObject.Parse(File.ReadAllText(SettingsPath));
         Assert.False((bool)settings["IsFullScreen"]);
@@ -120,6 +121,7 @@ public class MenuTests : MenuTest
         Scenes.RegisterAll();
         Menus.OpenMainMenu();
         Assert.Equal(0, QualitySettings.vSyncCount);
+        Assert.False(Screen.fullScreen);
         Assert.Equal(900, Screen.currentResolution.height);
         Assert.Equal(0.8f, FMODUnity.RuntimeManager.BusVolumes["bus:/Master/Sfx"], 3);
         Assert.Empty(Engine.Exceptions);
