@@ -31,8 +31,8 @@ public static partial class Scenes
     private static GameObject _roomPlayer;
 
     /// <summary>
-    /// Room000: its map travels with the level loader's interface, since the GameManager keeps the map only outside
-    /// Room000; a chest with a heart, a torch, a backdrop, a bird, and the exit to Room001 at the right end.
+    /// Room000: its map and mini map camera travel with the level loader's interface, since the GameManager keeps the
+    /// map only outside Room000; a chest with a heart, a torch, a backdrop, a bird, and the exit to Room001 at the right end.
     /// </summary>
     static partial void AddRoomWorld()
     {
@@ -164,7 +164,7 @@ public static partial class Scenes
     /// <summary>
     /// The map, tagged "Map": a mask for each tile, named by its id, whose cover (a SpriteRenderer) opens when the
     /// tile is discovered; tiles with a chest carry a closed- and an opened-chest symbol; the player icon last.
-    /// With cameras, the map and mini map cameras come along, the mini map camera centred on the icon.
+    /// The mini map camera, centred on the icon, comes along under the same parent; with cameras, the map camera too.
     /// </summary>
     public static GameObject Map(Transform parent, bool withCameras)
     {
@@ -188,10 +188,10 @@ public static partial class Scenes
         if (withCameras)
         {
             Make("MapCamera", null, "MapCamera").AddComponent<Camera>();
-            GameObject miniMap = Make("MiniMapCamera", null, "MiniMapCamera");
-            miniMap.AddComponent<Camera>();
-            Add<CenterPlayerPos>(miniMap, ("PlayerPosition", icon.transform), ("Offset", new Vector3(0f, 0f, -10f)));
         }
+        GameObject miniMap = Make("MiniMapCamera", parent, "MiniMapCamera");
+        miniMap.AddComponent<Camera>();
+        Add<CenterPlayerPos>(miniMap, ("PlayerPosition", icon.transform), ("Offset", new Vector3(0f, 0f, -10f)));
         return map;
     }
 

@@ -327,13 +327,22 @@ public class WorldTests : EngineTest
     }
 
     [Fact]
-    public void TheMiniMapCameraKeepsTheIconInItsCentre()
+    public void TheMiniMapCameraKeepsTheIconInItsCentreInTheNextRoom()
     {
-        World.LoadRoom(() => Scenes.MapTile("R1_Vault", -5f, 5f));
+        Load("Room000");
+        World.Teleport(35f);
+        for (int i = 0; i < 120 && SceneManager.GetActiveScene().name == "Room000"; i++)
+        {
+            Hold("MoveHorizontal=1");
+        }
+        Step(30);
+
+        Assert.Equal(Scenes.Room001, SceneManager.GetActiveScene().name);
         Vector3 icon = GameObject.Find("PlayerIcon").transform.position;
-        Assert.Equal(World.Tile("R1_Vault").transform.position, icon);
-        Vector3 miniMap = GameObject.FindGameObjectWithTag("MiniMapCamera").transform.position;
+        Assert.Equal(World.Tile("R1_Hall").transform.position, icon);
+        Vector3 miniMap = Assert.Single(GameObject.FindGameObjectsWithTag("MiniMapCamera")).transform.position;
         Assert.Equal(new Vector3(icon.x, icon.y, -10f), miniMap);
+        Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]
