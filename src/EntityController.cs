@@ -275,11 +275,11 @@ public class EntityController : MonoBehaviour
     }
 
     /// <summary>
-    /// moveAxisValue runs from -1 to 1; while immobilized the entity is held still.
+    /// moveAxisValue runs from -1 to 1; while immobilized or dead the entity is held still.
     /// </summary>
     public void Move(float moveAxisValue)
     {
-        if (Time.time < _immobilizedUntil)
+        if (Time.time < _immobilizedUntil || IsDead)
         {
             moveAxisValue = 0;
         }
@@ -417,7 +417,7 @@ public class EntityController : MonoBehaviour
 
     public void SetAnimationSpeed(float speed)
     {
-        Anim.speed = speed;
+        Anim.speed = IsDead ? 1 : speed;
     }
 
     /// <summary>
@@ -606,11 +606,11 @@ public class EntityController : MonoBehaviour
     }
 
     /// <summary>
-    /// The entity whose touch damaged this one last, or null.
+    /// The entity whose touch damaged this one last, while its contact-damage cooldown runs, or null.
     /// </summary>
     public EntityController GetLastHitEntity()
     {
-        return _lastHitEntity;
+        return Time.time < _contactDamageTimer ? _lastHitEntity : null;
     }
 
     /// <summary>
@@ -629,10 +629,7 @@ public class EntityController : MonoBehaviour
     private void ReceiveContactDamage(Transform source, EntityController sourceEntity, int damage, ForceOverTime knockback)
     {
         _contactDamageTimer = Time.time + _contactDamageCooldown;
-        if (sourceEntity != null)
-        {
-            _lastHitEntity = sourceEntity;
-        }
+        _lastHitEntity = sourceEntity;
         ApplyForce(knockback, false, transform.position.x < source.position.x);
         ReceiveDamage(damage);
     }

@@ -130,6 +130,31 @@ public class BossTests : EngineTest
     }
 
     [Fact]
+    public void AMinotaurusKilledWhileBackingOffStaysWhereItDiedAndIsRemovedWhenItsDeathEnds()
+    {
+        Bosses.MinotaurusFight fight = BuildMinotaurus(0f, 2.6f, true);
+        Serialized.Set(fight.Boss, "_waitTimeAfterWakingUp", 0f);
+        Serialized.Set(fight.Boss, "_waitTimeBetweenAttacks", 100f);
+        Serialized.Set(fight.Boss, "_chanceOfConsecutivAttack", 0f);
+        Serialized.Set(fight.Boss, "_probabilityOfWalking", 1f);
+        Serialized.Set(fight.Boss, "_probabilityMoveTowardsPlayer", 0f);
+        fight.BossEntity.Stats.Health = 1;
+        Assert.True(StepUntil(() => fight.BossEntity.Anim.speed < 0f, 120), "the boss never backed off");
+
+        Hold("Attack");
+        Assert.True(StepUntil(() => fight.BossEntity.GetCurrentState() == StateType.Death, 30), "the boss did not die");
+        float diedAt = fight.Boss.transform.position.x;
+        int frames = 0;
+        for (; frames < 120 && fight.Boss != null; frames++)
+        {
+            Assert.True(Mathf.Abs(fight.Boss.transform.position.x - diedAt) < 0.3f, "x=" + fight.Boss.transform.position.x);
+            Step();
+        }
+        Assert.InRange(frames, 55, 70);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void TheGolemWakesWhenThePlayerEntersPicksAnAttackAndItsFistHitsThePlayer()
     {
         Serializer.Instance.LeverChanged("GolemLever", true);

@@ -236,7 +236,7 @@ public class EnemyTests : EngineTest
     }
 
     [Fact]
-    public void TheGhostTouchesThePlayerVanishesAndReappearsNearIt()
+    public void TheGhostTouchesThePlayerVanishesReappearsNearItAndComesAgain()
     {
         GameObject ghost = Place(() => Enemies.Ghost(new Vector2(6f, 2f)));
         BoxCollider2D body = ghost.GetComponent<BoxCollider2D>();
@@ -251,6 +251,7 @@ public class EnemyTests : EngineTest
         Assert.True(body.enabled);
         Assert.InRange(DistanceToPlayer(ghost), 4.5f, 5.5f);
         Assert.Equal(health, _playerEntity.GetCurrentHp());
+        Assert.True(StepUntil(() => _playerEntity.GetCurrentHp() < health, 300), "the ghost never came at the player again");
         Assert.Empty(Engine.Exceptions);
     }
 
