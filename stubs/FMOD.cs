@@ -2,9 +2,8 @@
 // Bus, STOP_MODE): no audio device, it only records what plays and at what volume.
 //
 // Host-side API (FMODUnity.RuntimeManager):
-//   RuntimeManager.Played      every sound started, in order: (Path, Kind, ObjectName); Kind is
-//                              "OneShot" (PlayOneShotAttached, ObjectName = the GameObject's name) or
-//                              "Start" (EventInstance.start, ObjectName null).
+//   RuntimeManager.Played      every sound started, in order: (Path, Kind); Kind is
+//                              "OneShot" (PlayOneShotAttached) or "Start" (EventInstance.start).
 //   RuntimeManager.Instances   every valid instance CreateInstance made; each has Path, IsPlaying, IsValid.
 //   RuntimeManager.BusVolumes  bus path → last volume set on it (a bus never set is absent).
 //   RuntimeManager.Reset()     forgets all three.
@@ -24,7 +23,7 @@ namespace FMODUnity
     /// <summary>
     /// One recorded start of a sound.
     /// </summary>
-    public sealed record PlayedSound(string Path, string Kind, string ObjectName);
+    public sealed record PlayedSound(string Path, string Kind);
 
     public static class RuntimeManager
     {
@@ -58,7 +57,7 @@ namespace FMODUnity
             {
                 return;
             }
-            Played.Add(new PlayedSound(path, "OneShot", gameObject?.name));
+            Played.Add(new PlayedSound(path, "OneShot"));
         }
 
         public static FMOD.Studio.Bus GetBus(string path)
@@ -72,8 +71,7 @@ namespace FMOD.Studio
 {
     public enum STOP_MODE
     {
-        ALLOWFADEOUT,
-        IMMEDIATE
+        ALLOWFADEOUT
     }
 
     /// <summary>
@@ -101,7 +99,7 @@ namespace FMOD.Studio
                 return;
             }
             _state.Playing = true;
-            FMODUnity.RuntimeManager.Played.Add(new FMODUnity.PlayedSound(_state.Path, "Start", null));
+            FMODUnity.RuntimeManager.Played.Add(new FMODUnity.PlayedSound(_state.Path, "Start"));
         }
 
         public void stop(STOP_MODE mode)
@@ -138,8 +136,6 @@ namespace FMOD.Studio
         {
             _path = path;
         }
-
-        public string Path => _path;
 
         public void setVolume(float volume)
         {

@@ -181,7 +181,7 @@ namespace Rewired
         {
             if (!_players.TryGetValue(name, out Player player))
             {
-                player = new Player(name);
+                player = new Player();
                 _players[name] = player;
             }
             return player;
@@ -197,20 +197,12 @@ namespace Rewired
     {
         private readonly HashSet<string> _enabledCategories = new HashSet<string>(StringComparer.Ordinal);
 
-        internal Player(string name)
+        internal Player()
         {
-            this.name = name;
             controllers = new ControllerHelper(this);
         }
 
-        public string name { get; }
-
         public ControllerHelper controllers { get; }
-
-        public bool GetButton(string actionName)
-        {
-            return Answers(actionName) && StandIn.HostInput.IsHeld(actionName);
-        }
 
         public bool GetButtonDown(string actionName)
         {

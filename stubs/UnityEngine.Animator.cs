@@ -14,7 +14,6 @@
 // - animator.SetDefaultState(state)           the state entered when the Animator is first enabled (the
 //                                             controller's entry state); none by default.
 // - animator.CurrentStateName                 the current state's name (null before any).
-// - GetBool also reads triggers: a trigger stays set until ResetTrigger (no transitions consume it).
 // The same settings can come from a prefab file as fields of the Animator component:
 //   { "type": "Animator", "fields": { "_defaultState": "Idle", "_states": [ { "name": "Attack", "length": 0.5,
 //     "loop": false, "events": [ { "time": 0.2, "method": "ExecuteSkill", "argument": null } ] } ] } }
@@ -38,8 +37,6 @@ namespace UnityEngine
         private float _normalizedTime;
         private bool _eventsFromStart;
         private int _playCount;
-        private Dictionary<string, object> _parameters = new Dictionary<string, object>();
-        private int _parametersOwner;
 
         public float speed { get; set; } = 1f;
 
@@ -55,24 +52,13 @@ namespace UnityEngine
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            return new AnimatorStateInfo(_state, _normalizedTime, _state == null ? 0f : LengthOf(_state));
+            return new AnimatorStateInfo(_state, _normalizedTime);
         }
 
-        public void SetTrigger(string name) => Parameters[name] = true;
-
-        public void ResetTrigger(string name) => Parameters[name] = false;
-
-        public void SetBool(string name, bool value) => Parameters[name] = value;
-
-        public bool GetBool(string name) => Parameters.TryGetValue(name, out object v) && v is bool b && b;
-
-        public void SetFloat(string name, float value) => Parameters[name] = value;
-
-        public float GetFloat(string name) => Parameters.TryGetValue(name, out object v) && v is float f ? f : 0f;
-
-        public void SetInteger(string name, int value) => Parameters[name] = value;
-
-        public int GetInteger(string name) => Parameters.TryGetValue(name, out object v) && v is int i ? i : 0;
+        /// <summary>No transitions here, so a trigger changes no state.</summary>
+        public void SetTrigger(string name)
+        {
+        }
 
         public Animator SetStateLength(string state, float seconds)
         {
@@ -149,12 +135,6 @@ namespace UnityEngine
             }
         }
 
-        private float LengthOf(string state)
-        {
-            StandIn.AnimatorState settings = Find(state);
-            return settings?.length > 0f ? settings.length : 1f;
-        }
-
         private StandIn.AnimatorState Find(string state) => _states.FirstOrDefault(s => s.name == state);
 
         private StandIn.AnimatorState Settings(string state)
@@ -167,36 +147,19 @@ namespace UnityEngine
             }
             return settings;
         }
-
-        // Instantiate copies an engine component's fields as they are; a clone gets its own parameters here.
-        private Dictionary<string, object> Parameters
-        {
-            get
-            {
-                if (_parametersOwner != GetInstanceID())
-                {
-                    _parameters = new Dictionary<string, object>(_parameters);
-                    _parametersOwner = GetInstanceID();
-                }
-                return _parameters;
-            }
-        }
     }
 
     public struct AnimatorStateInfo
     {
         private readonly string _name;
 
-        internal AnimatorStateInfo(string name, float normalizedTime, float length)
+        internal AnimatorStateInfo(string name, float normalizedTime)
         {
             _name = name;
             this.normalizedTime = normalizedTime;
-            this.length = length;
         }
 
         public float normalizedTime { get; }
-
-        public float length { get; }
 
         public bool IsName(string name) => _name != null && _name == name;
     }

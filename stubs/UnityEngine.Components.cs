@@ -206,8 +206,6 @@ namespace UnityEngine
         public int width { get; set; }
 
         public int height { get; set; }
-
-        public override string ToString() => width + " x " + height;
     }
 
     /// <summary>A 1920 × 1080 full-screen display offering three resolutions; values only.</summary>

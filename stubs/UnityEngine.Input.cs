@@ -6,7 +6,6 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None,
         UpArrow,
         DownArrow,
         RightArrow,

@@ -123,8 +123,6 @@ namespace UnityEngine
         public static Vector3 Cross(Vector3 a, Vector3 b) =>
             new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
 
-        public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-
         /// <summary>Moves current towards target by at most maxDistanceDelta, never past it.</summary>
         public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
         {
@@ -157,7 +155,7 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// A rotation as a unit quaternion. Euler angles are in degrees and applied z, then x, then y.
+    /// A rotation as a unit quaternion; angles are in degrees.
     /// </summary>
     [Serializable]
     public struct Quaternion : IEquatable<Quaternion>
@@ -251,47 +249,6 @@ namespace UnityEngine
             return new Quaternion(-q.x / lengthSq, -q.y / lengthSq, -q.z / lengthSq, q.w / lengthSq);
         }
 
-        /// <summary>Rotation of z degrees about z, then x about x, then y about y.</summary>
-        public static Quaternion Euler(float x, float y, float z) =>
-            AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
-
-        public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
-
-        /// <summary>The angles (degrees, each in [0, 360)) that Euler turns back into this rotation.</summary>
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                Quaternion q = Normalize(this);
-                // Rows of the rotation matrix that are needed to take the angles apart.
-                double m02 = 2.0 * (q.x * q.z + q.y * q.w);
-                double m22 = 1.0 - 2.0 * (q.x * q.x + q.y * q.y);
-                double m10 = 2.0 * (q.x * q.y + q.z * q.w);
-                double m11 = 1.0 - 2.0 * (q.x * q.x + q.z * q.z);
-                double m12 = 2.0 * (q.y * q.z - q.x * q.w);
-                double m00 = 1.0 - 2.0 * (q.y * q.y + q.z * q.z);
-                double m20 = 2.0 * (q.x * q.z - q.y * q.w);
-
-                double sinX = Math.Max(-1.0, Math.Min(1.0, -m12));
-                double ex = Math.Asin(sinX);
-                double ey;
-                double ez;
-                if (Math.Abs(sinX) < 0.999999)
-                {
-                    ey = Math.Atan2(m02, m22);
-                    ez = Math.Atan2(m10, m11);
-                }
-                else
-                {
-                    // Looking straight up or down: y and z turn about the same axis, so z is taken as 0.
-                    ey = Math.Atan2(-m20, m00);
-                    ez = 0.0;
-                }
-                return new Vector3(Wrap360(ex), Wrap360(ey), Wrap360(ez));
-            }
-            set => this = Euler(value);
-        }
-
         /// <summary>Angle in degrees (0 to 360) and unit axis; identity gives axis (1, 0, 0).</summary>
         public void ToAngleAxis(out float angle, out Vector3 axis)
         {
@@ -369,15 +326,6 @@ namespace UnityEngine
             return new Quaternion(q.x / length, q.y / length, q.z / length, q.w / length);
         }
 
-        private static float Wrap360(double radians)
-        {
-            double degrees = radians * Mathf.Rad2Deg % 360.0 + 0.0;
-            if (degrees < 0.0)
-            {
-                degrees += 360.0;
-            }
-            return degrees >= 360.0 ? 0f : (float)degrees;
-        }
     }
 
     /// <summary>
@@ -437,10 +385,6 @@ namespace UnityEngine
             this.a = a;
         }
 
-        public Color(float r, float g, float b) : this(r, g, b, 1f)
-        {
-        }
-
         public static Color black => new Color(0f, 0f, 0f, 1f);
         public static Color white => new Color(1f, 1f, 1f, 1f);
         public static Color red => new Color(1f, 0f, 0f, 1f);
@@ -448,9 +392,6 @@ namespace UnityEngine
         public static Color blue => new Color(0f, 0f, 1f, 1f);
         public static Color cyan => new Color(0f, 1f, 1f, 1f);
         public static Color yellow => new Color(1f, 0.92f, 0.016f, 1f);
-
-        public static bool operator ==(Color x, Color y) => x.Equals(y);
-        public static bool operator !=(Color x, Color y) => !x.Equals(y);
 
         public bool Equals(Color other) => r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a);
         public override bool Equals(object other) => other is Color c && Equals(c);
@@ -470,7 +411,6 @@ namespace UnityEngine
         public const float Rad2Deg = 180f / PI;
 
         public static float Abs(float f) => Math.Abs(f);
-        public static int Abs(int value) => Math.Abs(value);
 
         public static float Sin(float f) => (float)Math.Sin(f);
 
@@ -524,10 +464,6 @@ namespace UnityEngine
             float t = _rng.Next(steps + 1) / (float)steps;
             return minInclusive + (maxInclusive - minInclusive) * t;
         }
-
-        /// <summary>An int from min up to but not including max; min when the range is empty.</summary>
-        public static int Range(int minInclusive, int maxExclusive) =>
-            maxExclusive > minInclusive ? _rng.Next(minInclusive, maxExclusive) : minInclusive;
     }
 
     /// <summary>

@@ -22,12 +22,6 @@ namespace UnityEngine
 
         private int _mask;
 
-        public int value
-        {
-            get => _mask;
-            set => _mask = value;
-        }
-
         public static implicit operator int(LayerMask mask) => mask._mask;
 
         public static implicit operator LayerMask(int mask) => new LayerMask { _mask = mask };
@@ -148,13 +142,11 @@ namespace UnityEngine
 
     /// <summary>
     /// A body moved by Physics2D.Simulate: gravity × gravityScale, forces (mass 1), velocity, then pushed out of
-    /// solid colliders. A kinematic body (isKinematic) ignores gravity and forces and is not pushed.
-    /// Prefabs may set _gravityScale, _isKinematic and _constraints.
+    /// solid colliders. Prefabs may set _gravityScale and _constraints.
     /// </summary>
     public class Rigidbody2D : Component
     {
         private float _gravityScale = 1f;
-        private bool _isKinematic;
         private RigidbodyConstraints2D _constraints;
         private Vector2 _velocity;
         private Vector2 _force;
@@ -169,12 +161,6 @@ namespace UnityEngine
         {
             get => _gravityScale;
             set => _gravityScale = value;
-        }
-
-        public bool isKinematic
-        {
-            get => _isKinematic;
-            set => _isKinematic = value;
         }
 
         public RigidbodyConstraints2D constraints
@@ -246,11 +232,10 @@ namespace UnityEngine
         public float distance => _distance;
     }
 
-    /// <summary>Which colliders an overlap query returns: triggers only with useTriggers; layerMask only with useLayerMask.</summary>
+    /// <summary>Which colliders an overlap query returns: triggers only with useTriggers.</summary>
     public struct ContactFilter2D
     {
         public bool useTriggers;
-        public bool useLayerMask;
         public LayerMask layerMask;
     }
 
@@ -300,7 +285,6 @@ namespace UnityEngine
             foreach (Collider2D c in LiveColliders())
             {
                 if (c.isTrigger && !contactFilter.useTriggers) continue;
-                if (contactFilter.useLayerMask && !InMask(contactFilter.layerMask, c.gameObject.layer)) continue;
                 if (query.Overlaps(c.WorldBox())) results.Add(c);
             }
             return results.Count;
@@ -363,11 +347,8 @@ namespace UnityEngine
 
             Vector2 velocity = body.velocity;
             Vector2 force = body.TakeForce();
-            if (!body.isKinematic)
-            {
-                velocity.y += Gravity * body.gravityScale * dt;
-                velocity += force * dt;
-            }
+            velocity.y += Gravity * body.gravityScale * dt;
+            velocity += force * dt;
             if (freezeX) velocity.x = 0f;
             if (freezeY) velocity.y = 0f;
             body.velocity = velocity;
@@ -388,7 +369,7 @@ namespace UnityEngine
             {
                 float dx = body.velocity.x * partTime, dy = body.velocity.y * partTime;
                 if (dx != 0f || dy != 0f) body.transform.position += new Vector3(dx, dy, 0f);
-                if (!body.isKinematic) Resolve(body, own, solid, dx, dy, freezeX, freezeY);
+                Resolve(body, own, solid, dx, dy, freezeX, freezeY);
             }
         }
 

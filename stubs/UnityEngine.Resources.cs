@@ -3,15 +3,15 @@
 // Plain C#, no real engine.
 //
 // Resources.Load<T>(path) and LoadAll<T>(folder) take paths without extension, relative to that folder:
-// - TextAsset: `<path>.json`, else `<path>.txt`; name is the file name without extension. null when missing.
+// - TextAsset: `<path>.json`; name is the file name without extension. null when missing.
 // - Sprite: a blank placeholder named after the file, only where `<path>.png` exists (any content, even an empty
 //   file, stands in for the art); null when missing. The only caller (DialogManager's mood image) handles null,
 //   so the data decides which moods have a picture. The same path gives the same Sprite.
 // - GameObject: a prefab described in `<path>.prefab.json`; null when missing. The same path gives the same
 //   prefab asset: an inactive template, hidden from scene searches, that never gets Awake/Start/Update and
 //   survives scene loads; callers Instantiate it, and the clone is active as the file says.
-// LoadAll<T>(folder) loads the folder's files of that kind (not subfolders), ordered by file name (ordinal).
-// Any other T is an error that names it.
+// LoadAll<TextAsset>(folder) loads the folder's .json files (not subfolders, not prefabs), ordered by file name
+// (ordinal). Any other T is an error that names it.
 //
 // Prefab file format (`<path>.prefab.json`):
 //   { "name": "Heart", "tag": "Item", "layer": "Default", "active": true,
@@ -26,8 +26,7 @@
 //   relative to the component's own object ("@" alone is the object itself): that object, or its component of the
 //   field's type. Fields of game scripts must be public or [SerializeField], or Instantiate would not copy them.
 //
-// Host-side API: Resources.RootFolder (get/set) is the folder read; tests may point it elsewhere. Loaded assets are
-// forgotten when the root changes and on StandIn.Engine.Reset.
+// Loaded assets are forgotten on StandIn.Engine.Reset.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -44,27 +43,18 @@ namespace UnityEngine
         private static readonly Dictionary<string, GameObject> _prefabs = new Dictionary<string, GameObject>();
         private static readonly Dictionary<string, Sprite> _sprites = new Dictionary<string, Sprite>();
         private static readonly Dictionary<string, Type> _types = new Dictionary<string, Type>();
-        private static string _rootFolder;
 
         static Resources()
         {
             StandIn.Engine.ResetHooks += Forget;
         }
 
-        public static string RootFolder
-        {
-            get => _rootFolder ?? Path.Combine(AppContext.BaseDirectory, "Resources");
-            set
-            {
-                _rootFolder = value;
-                Forget();
-            }
-        }
+        private static string RootFolder => Path.Combine(AppContext.BaseDirectory, "Resources");
 
         public static T Load<T>(string path) where T : Object
         {
             string file = Path.Combine(RootFolder, path.Replace('\\', '/').Trim('/'));
-            if (typeof(T) == typeof(TextAsset)) return LoadText(new[] { file + ".json", file + ".txt" }.FirstOrDefault(File.Exists)) as T;
+            if (typeof(T) == typeof(TextAsset)) return LoadText(File.Exists(file + ".json") ? file + ".json" : null) as T;
             if (typeof(T) == typeof(Sprite)) return LoadSprite(File.Exists(file + ".png") ? file + ".png" : null) as T;
             if (typeof(T) == typeof(GameObject)) return LoadPrefab(File.Exists(file + PrefabExtension) ? file + PrefabExtension : null) as T;
             throw new NotSupportedException("Resources.Load<" + typeof(T).Name + "> is not supported by the stand-in: " + path);
@@ -77,11 +67,8 @@ namespace UnityEngine
             Array.Sort(files, StringComparer.Ordinal);
             if (typeof(T) == typeof(TextAsset))
             {
-                return files.Where(f => (f.EndsWith(".json") && !f.EndsWith(PrefabExtension)) || f.EndsWith(".txt"))
-                    .Select(f => (T)(object)LoadText(f)).ToArray();
+                return files.Where(f => f.EndsWith(".json") && !f.EndsWith(PrefabExtension)).Select(f => (T)(object)LoadText(f)).ToArray();
             }
-            if (typeof(T) == typeof(Sprite)) return files.Where(f => f.EndsWith(".png")).Select(f => (T)(object)LoadSprite(f)).ToArray();
-            if (typeof(T) == typeof(GameObject)) return files.Where(f => f.EndsWith(PrefabExtension)).Select(f => (T)(object)LoadPrefab(f)).ToArray();
             throw new NotSupportedException("Resources.LoadAll<" + typeof(T).Name + "> is not supported by the stand-in: " + path);
         }
 

@@ -6,17 +6,12 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode
     {
-        Single,
-        Additive
+        Single
     }
 
     public struct Scene
     {
         public string name { get; internal set; }
-
-        public int buildIndex { get; internal set; }
-
-        public bool IsValid() => name != null;
     }
 
     public static class SceneManager
@@ -38,7 +33,7 @@ namespace UnityEngine.SceneManagement
 
         internal static void SetActive(string name)
         {
-            _active = new Scene { name = name, buildIndex = _active.buildIndex + 1 };
+            _active = new Scene { name = name };
         }
 
         internal static void RaiseLoaded() => sceneLoaded?.Invoke(_active, LoadSceneMode.Single);

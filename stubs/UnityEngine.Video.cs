@@ -19,12 +19,8 @@ namespace UnityEngine.Video
 
         public ulong frameCount => _frameCount;
 
-        public float frameRate => _frameRate;
-
         /// <summary>The index of the frame shown (0 … frameCount − 1): grows with time while playing and stays at the last.</summary>
         public long frame => Math.Max(0, Math.Min((long)Math.Floor(_time * _frameRate + 1e-6), (long)_frameCount - 1));
-
-        public bool isPlaying => _isPlaying;
 
         public void Play()
         {

@@ -52,11 +52,6 @@ namespace UnityEngine
             return (T)Clone(original, position, rotation, null);
         }
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Clone(original, position, rotation, parent);
-        }
-
         public static void Destroy(Object obj, float t = 0f)
         {
             if (IsNull(obj)) return;
@@ -220,30 +215,15 @@ namespace UnityEngine
             }
         }
 
-        public string tag
-        {
-            get => _gameObject.tag;
-            set => _gameObject.tag = value;
-        }
-
         public bool CompareTag(string tag) => _gameObject.CompareTag(tag);
 
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
-
-        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
-
-        public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentInChildren<T>(includeInactive);
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentsInChildren<T>(includeInactive);
 
         public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
-
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            _gameObject.SendMessage(methodName, value, options);
-        }
 
         internal virtual void OnEnableInternal()
         {
@@ -304,31 +284,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        private readonly List<(string method, float at)> _invokes = new List<(string, float)>();
-
-        public void Invoke(string methodName, float time)
-        {
-            _invokes.Add((methodName, Time.time + time));
-        }
-
-        public void CancelInvoke() => _invokes.Clear();
-
-        public void CancelInvoke(string methodName) => _invokes.RemoveAll(i => i.method == methodName);
-
-        public bool IsInvoking(string methodName) => _invokes.Any(i => i.method == methodName);
-
-        public static void print(object message) => Debug.Log(message);
-
-        internal void RunInvokes()
-        {
-            for (int i = 0; i < _invokes.Count; i++)
-            {
-                if (_invokes[i].at > Time.time) continue;
-                string method = _invokes[i].method;
-                _invokes.RemoveAt(i--);
-                StandIn.Messages.Call(this, method);
-            }
-        }
     }
 
     public sealed class GameObject : Object
@@ -581,15 +536,11 @@ namespace UnityEngine
             set => SetParent(value, true);
         }
 
-        public Transform root => _parent == null ? this : _parent.root;
-
         public int childCount => _children.Count;
 
         public Transform GetChild(int index) => _children[index];
 
         public IEnumerator GetEnumerator() => _children.ToList().GetEnumerator();
-
-        public void SetParent(Transform newParent) => SetParent(newParent, true);
 
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
@@ -658,12 +609,6 @@ namespace UnityEngine
             set => _localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
         }
 
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
-
         public Vector3 position
         {
             get => _parent == null ? _localPosition : _parent.TransformPoint(_localPosition);
@@ -696,8 +641,6 @@ namespace UnityEngine
             position = point + turn * (position - point);
             rotation = turn * rotation;
         }
-
-        public Vector3 up => rotation * new Vector3(0f, 1f, 0f);
     }
 
     public static class Time
@@ -830,7 +773,6 @@ namespace StandIn
             Guard(Physics2D.DispatchTriggers);
 
             RunStarts();
-            foreach (MonoBehaviour m in LiveBehaviours()) m.RunInvokes();
             Broadcast("Update");
             Guard(() => Animator.UpdateAll(Time.deltaTime));
             Broadcast("LateUpdate");
