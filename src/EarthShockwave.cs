@@ -20,7 +20,7 @@ public class EarthShockwave : MonoBehaviour, IBullet
     private bool _isRunning;
     private bool _isPaused;
 
-    public void Init(Vector3 start, Vector3 end, int damage, List<ForceOverTime> knockback)
+    public void Init(Vector2 start, Vector2 end, int damage, List<ForceOverTime> knockback)
     {
         transform.position = start;
         _end = end;
@@ -30,11 +30,6 @@ public class EarthShockwave : MonoBehaviour, IBullet
         _alreadyHit = new List<EntityController>();
         _isRunning = true;
         HitEntities();
-    }
-
-    void IBullet.Init(Vector2 origin, Vector2 target, int damage, List<ForceOverTime> knockback)
-    {
-        Init(origin, target, damage, knockback);
     }
 
     public void PauseBullet()

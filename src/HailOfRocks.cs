@@ -52,11 +52,6 @@ public class HailOfRocks : Skill
         }
     }
 
-    public override bool CanExecute()
-    {
-        return base.CanExecute();
-    }
-
     private void SpawnRock()
     {
         float left = _spawnPosLeft.position.x;

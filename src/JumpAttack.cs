@@ -34,11 +34,6 @@ public class JumpAttack : Skill
 
     private static System.Random _rng = new System.Random();
 
-    public override bool CanExecute()
-    {
-        return base.CanExecute();
-    }
-
     public override void Update()
     {
         base.Update();

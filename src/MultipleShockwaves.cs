@@ -39,11 +39,6 @@ public class MultipleShockwaves : Skill
         }
     }
 
-    public override bool CanExecute()
-    {
-        return base.CanExecute();
-    }
-
     private void Attack()
     {
         _camHandle.Shake(_shakeStrength, _shakeSpeed, _shakeDuration);

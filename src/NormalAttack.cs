@@ -23,11 +23,6 @@ public class NormalAttack : Skill
 
     private static System.Random _rng = new System.Random();
 
-    public override bool CanExecute()
-    {
-        return base.CanExecute();
-    }
-
     private void Attack()
     {
         List<Collider2D> colliders = new List<Collider2D>();
