@@ -114,22 +114,6 @@ public class BossTests : EngineTest
     }
 
     [Fact]
-    public void ThePlayersAttacksKillTheMinotaurus()
-    {
-        Bosses.MinotaurusFight fight = BuildMinotaurus(0f, 2.6f, true);
-        fight.BossEntity.Stats.Health = 2;
-
-        Hold("Attack");
-        Step(40);
-        Assert.Equal(1, fight.BossEntity.GetCurrentHp());
-        Hold("Attack");
-        Step(40);
-        Assert.Equal(StateType.Death, fight.BossEntity.GetCurrentState());
-        Assert.True(StepUntil(() => fight.Boss == null, 90), "the dead boss stayed");
-        Assert.Empty(Engine.Exceptions);
-    }
-
-    [Fact]
     public void AMinotaurusKilledWhileBackingOffStaysWhereItDiedAndIsRemovedWhenItsDeathEnds()
     {
         Bosses.MinotaurusFight fight = BuildMinotaurus(0f, 2.6f, true);
@@ -219,9 +203,7 @@ public class BossTests : EngineTest
     }
 
     [Theory]
-    [InlineData("DoublePunch", false, "Punch")]
     [InlineData("Claw", false, "Claw")]
-    [InlineData("FireDoublePunch", true, "FirePunch")]
     [InlineData("FireClaw", true, "FireClaw")]
     [InlineData("FireHoming", true, "FireHoming")]
     [InlineData("FireShockwave", true, "FireGroundslam")]

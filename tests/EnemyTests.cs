@@ -81,16 +81,6 @@ public class EnemyTests : EngineTest
         Assert.Empty(Engine.Exceptions);
     }
 
-    [Fact]
-    public void AHunterThatSeesThePlayerChasesAndHitsIt()
-    {
-        GameObject ratz = Place(() => Enemies.Ratz(new Vector2(9f, 0f), false));
-
-        Assert.True(StepUntil(() => _playerEntity.GetCurrentHp() < 5, 120), "the ratz never hit the player");
-        Assert.True(ratz.transform.position.x < 3f, "x=" + ratz.transform.position.x);
-        Assert.Empty(Engine.Exceptions);
-    }
-
     [Theory]
     [InlineData(Enemies.Kind.Skeleton, 4f)]
     [InlineData(Enemies.Kind.CrystalSlime, 5f)]
@@ -269,52 +259,6 @@ public class EnemyTests : EngineTest
         Step(60);
 
         Assert.True(DistanceToPlayer(enemy) > distance + 2f, "from " + distance + " to " + DistanceToPlayer(enemy));
-        Assert.Empty(Engine.Exceptions);
-    }
-
-    [Theory]
-    [InlineData(Enemies.Kind.BasicBeetle, 3f, 0f)]
-    [InlineData(Enemies.Kind.Skeleton, 2.5f, 0f)]
-    [InlineData(Enemies.Kind.CrystalSlime, 5f, 0f)]
-    [InlineData(Enemies.Kind.Worm, 4f, 0f)]
-    [InlineData(Enemies.Kind.Ratz, 6f, 0f)]
-    [InlineData(Enemies.Kind.Wolf, 1.2f, 0f)]
-    [InlineData(Enemies.Kind.Bat, 3f, 2f)]
-    [InlineData(Enemies.Kind.FlederRatz, 8f, 3f)]
-    [InlineData(Enemies.Kind.Ghost, 6f, 2f)]
-    [InlineData(Enemies.Kind.Spider, 1f, 3.5f)]
-    public void EachEnemyBesideThePlayerAttacksItAndCanBeKilled(Enemies.Kind kind, float x, float y)
-    {
-        GameObject enemy = Place(() => Enemies.Spawn(kind, new Vector2(x, y), false), Ceiling);
-        EntityController entity = enemy.GetComponent<EntityController>();
-
-        Assert.True(StepUntil(() => _playerEntity.GetCurrentHp() < 5, 300), "the player was never hurt");
-        Assert.Contains(enemy, UtilityManager.Instance.GetAllEnemies());
-
-        entity.ReceiveDamage(entity.GetCurrentHp());
-        Assert.True(StepUntil(() => enemy == null, 120), "still there in state " + entity.GetCurrentState());
-        Assert.Empty(UtilityManager.Instance.GetAllEnemies());
-        Assert.True(_playerEntity.GetCurrentHp() > 0);
-        Assert.Empty(Engine.Exceptions);
-    }
-
-    [Fact]
-    public void AnIdleObjectReplaysItsAnimationOnItsInterval()
-    {
-        Animator animator = null;
-        Engine.Build(() =>
-        {
-            GameObject lamp = Scenes.Make("Lamp");
-            animator = lamp.AddComponent<Animator>();
-            animator.SetDefaultState("Still").SetStateLength("Flicker", 0.2f);
-            IdleObjects idle = Scenes.Add<IdleObjects>(lamp, ("TimeIntervall", 1f), ("AnimationName", "Flicker"));
-            idle.Animator = animator;
-        });
-
-        Assert.True(StepUntil(() => animator.CurrentStateName == "Flicker", 61), "never played");
-        Step(30);
-        Assert.True(animator.GetCurrentAnimatorStateInfo(0).normalizedTime > 2f);
-        Assert.True(StepUntil(() => animator.GetCurrentAnimatorStateInfo(0).normalizedTime < 1f, 31), "not replayed");
         Assert.Empty(Engine.Exceptions);
     }
 

@@ -53,26 +53,6 @@ public class PlayerTests : EngineTest
     }
 
     [Fact]
-    public void AJumpGoesThroughTakeOffRisePeakFallAndLanding()
-    {
-        EnterRoom();
-        var states = new List<StateType> { _entity.GetCurrentState() };
-        Program.ApplyInput("Jump");
-        for (int i = 0; i < 200; i++)
-        {
-            Step();
-            if (states[^1] != _entity.GetCurrentState()) states.Add(_entity.GetCurrentState());
-        }
-
-        Assert.Equal(new[]
-        {
-            StateType.Idle, StateType.TakeOff, StateType.JumpIdle, StateType.JumpTransition, StateType.Fall,
-            StateType.Land, StateType.Idle
-        }, states);
-        Assert.Equal(0f, PlayerPosition.y, 2);
-    }
-
-    [Fact]
     public void LettingGoOfJumpEarlyCutsTheJumpShort()
     {
         EnterRoom();

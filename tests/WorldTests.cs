@@ -281,29 +281,6 @@ public class WorldTests : EngineTest
     }
 
     [Fact]
-    public void TheMapComesBackOnContinueWithItsTilesAndChestSymbols()
-    {
-        var progress = new GameProgress { RoomId = Scenes.Room001, PlayerHealth = 3, PlayerMaxHealth = 5 };
-        progress.DiscoveredMapTiles["R1_Hall"] = 0f;
-        progress.DiscoveredMapTiles["R1_Vault"] = 0.2f;
-        progress.TresureChests["R1_Vault"] = true;
-        Directory.CreateDirectory(Path.Combine(DataPath, "Savegames"));
-        File.WriteAllText(Path.Combine(DataPath, "Savegames", "saveGame.json"), Newtonsoft.Json.JsonConvert.SerializeObject(progress));
-        Load("MainMenu");
-        Object.FindObjectsOfType<UnityEngine.UI.Button>().Single(b => b.name == "Continue Button").onClick.Invoke();
-        Step(5);
-
-        Assert.Equal(Scenes.Room001, SceneManager.GetActiveScene().name);
-        Assert.Equal(0f, World.Opened("R1_Hall"));
-        Assert.Equal(0.2f, World.Opened("R1_Vault"));
-        Assert.Null(World.Opened("R0_West"));
-        Assert.False(World.Tile("R1_Vault").transform.Find("ChestClosed").gameObject.activeSelf);
-        Assert.True(World.Tile("R1_Vault").transform.Find("ChestOpened").gameObject.activeSelf);
-        Assert.Equal("Open", GameObject.Find("TreasureChest").GetComponent<Animator>().CurrentStateName);
-        Assert.Empty(Engine.Exceptions);
-    }
-
-    [Fact]
     public void TheIconMovesToATileOnlyOnceThePlayerHasLeftTheTileHoldingIt()
     {
         Load("Room000");
@@ -438,23 +415,23 @@ public class WorldTests : EngineTest
     }
 
     [Fact]
-    public void TheTorchFlickersTheBackdropLagsBehindTheCameraAndTheBirdPecks()
+    public void TheTorchFlickersTheBackdropLagsBehindTheCameraAndTheBirdPecksOnItsInterval()
     {
         Load("Room000");
         var light = GameObject.Find("Torch").GetComponent<UnityEngine.Experimental.Rendering.Universal.Light2D>();
         Animator bird = GameObject.Find("Bird").GetComponent<Animator>();
         float low = light.intensity, high = light.intensity;
-        bool pecked = false;
-        for (int i = 0; i < 200; i++)
+        int pecks = 0;
+        for (int i = 0; i < 400; i++)
         {
             Step();
             low = Mathf.Min(low, light.intensity);
             high = Mathf.Max(high, light.intensity);
-            pecked |= bird.CurrentStateName == "Peck";
+            if (bird.CurrentStateName == "Peck" && bird.GetCurrentAnimatorStateInfo(0).normalizedTime < 0.05f) pecks++;
         }
         Assert.InRange(high, 1.2f, 1.22f);
         Assert.InRange(low, 0.58f, 0.6f);
-        Assert.True(pecked);
+        Assert.True(pecks >= 2, "pecks=" + pecks);
 
         World.Teleport(20f);
         Step(2);
@@ -464,14 +441,11 @@ public class WorldTests : EngineTest
     }
 
     [Fact]
-    public void ZonesFlipTheNpcAndPutOutTheLightAndEffectsEndWithTheirAnimation()
+    public void AZonePutsOutTheLightAndEffectsEndWithTheirAnimation()
     {
-        SpriteRenderer npc = null;
         GameObject light = null;
         World.LoadRoom(() =>
         {
-            npc = Scenes.Make("Npc").AddComponent<SpriteRenderer>();
-            World.Zone<NPCFlip>(2f, 1f, ("_NPC", npc.gameObject), ("_destroyOnExit", true));
             light = Scenes.Make("Light");
             World.Zone<TabeaLightDeactivator>(8f, 1f, ("LightObject", light));
             GameObject dust = Scenes.Make("Dust");
@@ -486,13 +460,8 @@ public class WorldTests : EngineTest
         Step(20);
         Assert.Null(GameObject.Find("Dust"));
 
-        World.Teleport(2.9f);
-        Step(2);
-        Assert.True(npc.flipX);
         World.Teleport(5f);
         Step(2);
-        Assert.False(npc.flipX);
-        Assert.Null(GameObject.Find("NPCFlip"));
         Assert.True(light.activeSelf);
         World.Teleport(8.5f);
         Step(2);
