@@ -37,8 +37,8 @@ public class UnityPhysics : MonoBehaviour
     [SerializeField] [Range(0, 1)] private float _baseDamping = .5f;
     [SerializeField] [Range(0, 1)] private float _stopDamping = .5f;
     [SerializeField] [Range(0, 1)] private float _turnDamping = .5f;
-    [SerializeField] private float _cutJumpLimit = 0.5f;
-    [SerializeField] private float _rayLength = .1f;
+    [SerializeField] private float _cutJumpLimit = 300f;
+    [SerializeField] private float _rayLength = .3f;
 
     [SerializeField] private bool _isLookingRightAtStart = true;
 

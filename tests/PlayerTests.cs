@@ -50,6 +50,7 @@ public class PlayerTests : EngineTest
         Assert.Equal(0f, _player.transform.position.y, 2);
         Assert.Equal(StateType.Idle, _entity.GetCurrentState());
         Assert.Empty(Engine.Exceptions);
+
     }
 
     [Fact]
@@ -62,6 +63,31 @@ public class PlayerTests : EngineTest
 
         Assert.True(held > 8f, "held " + held);
         Assert.True(tapped < held - 3f, "tapped " + tapped + " held " + held);
+    }
+
+    [Fact]
+    public void ABodyWithThePhysicsDefaultsStandsOnGroundAndLettingGoCutsItsJump()
+    {
+        UnityPhysics physics = null;
+        Engine.Build(() =>
+        {
+            Scenes.Ground(-10f, 0f, 20f, 2f);
+            GameObject body = Scenes.Make("Body");
+            body.AddComponent<Rigidbody2D>();
+            BoxCollider2D box = body.AddComponent<BoxCollider2D>();
+            box.offset = new Vector2(0f, 0.5f);
+            physics = Scenes.Add<UnityPhysics>(body, ("_boxCollider", box),
+                ("_affectedLayers", (LayerMask)LayerMask.GetMask("Terrain")));
+        });
+        Step(20);
+        Assert.True(physics.IsGrounded);
+
+        physics.Jump();
+        Step(3);
+        physics.ReleaseJump();
+        float highest = 0f;
+        for (int i = 0; i < 60; i++, Step()) highest = Mathf.Max(highest, physics.transform.position.y);
+        Assert.InRange(highest, 1f, 5f);
     }
 
     [Fact]
