@@ -125,11 +125,13 @@ public class SkillSet : MonoBehaviour
     }
 
     /// <summary>
-    /// If T is not learned, SetActiveSkill returns false and the previous ActiveSkill runs.
+    /// If T is not learned, SetActiveSkill returns false and no skill runs.
     /// </summary>
     public void ExecuteSkill<T>() // Set the skill to execute and execute
     {
-        SetActiveSkill<T>();
-        ExecuteCurrentSkill();
+        if (SetActiveSkill<T>())
+        {
+            ExecuteCurrentSkill();
+        }
     }
 }

@@ -121,7 +121,7 @@ public class StateMachine
     /// </summary>
     public void UpdateCurrentState()
     {
-        _currentState.UpdateState();
+        _currentState?.UpdateState();
         
         EntityState nextState = DetermineStateByPhysics();
         if (_wantedFollowUpState != null )

@@ -172,6 +172,9 @@ public class CombatTests : EngineTest
 
         Hold("FireCombustion", 2);
         Step(40);
+        // Nor does the skill set run the skill chosen before when asked for it.
+        _player.SkillSet.SetActiveSkill<NormalAttack>();
+        _player.SkillSet.ExecuteSkill<FireCombustion>();
         Assert.Equal(10, enemy.GetCurrentHp());
 
         fire.Learned();

@@ -51,6 +51,11 @@ public class PlayerTests : EngineTest
         Assert.Equal(StateType.Idle, _entity.GetCurrentState());
         Assert.Empty(Engine.Exceptions);
 
+        // A state left between updates gives way to the one the body calls for at the next update.
+        var machine = new StateMachine(_entity);
+        machine.LeaveCurrentState();
+        machine.UpdateCurrentState();
+        Assert.Equal(StateType.Idle, machine.GetCurrentState());
     }
 
     [Fact]
