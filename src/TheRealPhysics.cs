@@ -516,11 +516,13 @@ public class TheRealPhysics : MonoBehaviour
             Quaternion rot = CalcAngleBetweenPoints(point1, point2, out dir);
 
             rot.ToAngleAxis(out float angle, out Vector3 axis);
+            // A falling segment turns about -z; its angle is taken negative to tell it from a rising one.
+            angle *= Mathf.Sign(axis.z);
 
             // Three consecutive hits whose segment angles differ by less than 0.5 degrees form one
             // plane. A third matching hit extends the previous plane instead of creating a new
             // one.
-            if (index >= 2 && Mathf.Abs(lastAngle - angle) < 0.5f)
+            if (index >= 2 && floorPlanes[index - 2].hit.collider != null && Mathf.Abs(lastAngle - angle) < 0.5f)
             {
                 if (floorPlanes[index - 1].hasValidPlane)
                 {
@@ -607,9 +609,8 @@ public class TheRealPhysics : MonoBehaviour
 
         for (int index = 0; index < ceilPoints; index++)
         {
-            // With 2 points, (2 - 1) / 2 is 0 in integer math. Both rays therefore get -EPSILON,
-            // which shifts them left instead of inward.
-            float xOffset = index < (ceilPoints - 1) / 2 ? EPSILON : -EPSILON;
+            // The left ray is nudged right and the right ray left, so both start inside the body.
+            float xOffset = index < (ceilPoints - 1) * 0.5f ? EPSILON : -EPSILON;
             Vector2 pos = new Vector2(_topLeft.x + index * deltaPointsPos + xOffset, _center.y);
             
             RaycastHit2D hit = DebugRayCast(pos, Vector2.up, rayLength, _terrainLayerMask);

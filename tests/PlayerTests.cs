@@ -287,6 +287,40 @@ public class PlayerTests : EngineTest
     }
 
     [Fact]
+    public void TheRealPhysicsStandsOnTheGroundUnderItAtALedgeAPeakAndAWall()
+    {
+        GameObject overPit = null, onPeak = null, atWall = null;
+        Engine.Build(() =>
+        {
+            Scenes.Ground(20f, 0f, 10f, 2f, "Ledge");
+            overPit = TestBody();
+            overPit.transform.position = new Vector3(19.6f, 0f, 0f);
+            // A peak of 1 in 2 slopes at x = 3.0625, as thin steps as wide as the body's ray spacing.
+            for (int i = 0; i < 17; i++)
+            {
+                float top = Mathf.Min(i + 1, 17 - i) * 0.0625f;
+                Scenes.Ground(2f + i * 0.125f, top, 0.125f, 2f + top, "Slope");
+            }
+            onPeak = TestBody();
+            onPeak.transform.position = new Vector3(3.3125f, 0.6f, 0f);
+            Scenes.Ground(40f, 0f, 10f, 2f);
+            Scenes.Ground(39f, 5f, 1f, 7f, "Wall");
+            atWall = TestBody();
+            atWall.transform.position = new Vector3(41f, 0f, 0f);
+        });
+        Step(30);
+        Assert.True(overPit.transform.position.y < -1f, "over the pit: y=" + overPit.transform.position.y);
+        Assert.Equal(0.4375f, onPeak.transform.position.y, 2);
+
+        // Against a wall its head's rays start inside the body, not in the wall.
+        Hold("Player1Horizontal=-1", 60);
+        Assert.Equal(40.5f, atWall.transform.position.x, 2);
+        Assert.Equal(0f, atWall.transform.position.y, 3);
+        Hold("Player1Jump", 20);
+        Assert.True(atWall.transform.position.y > 1.5f, "y=" + atWall.transform.position.y);
+    }
+
+    [Fact]
     public void TestMoveFollowsTheArrowKeys()
     {
         GameObject mover = null;
