@@ -81,8 +81,8 @@ public class DialogManager : MonoBehaviour
 
     void Awake()
     {
-        // Keeps the first instance; a later Awake does not replace it.
-        instance = instance ?? this;
+        // Keeps the first instance while it lives; a later Awake replaces it only once it was destroyed.
+        instance = instance == null ? this : instance;
         if (_player0Input == null)
         {
             _player0Input = Rewired.ReInput.players.GetPlayer("Player0");

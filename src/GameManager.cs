@@ -60,7 +60,7 @@ public class GameManager : MonoBehaviour
 
     private void Awake()
     {
-        instance = instance ?? this;
+        instance = instance == null ? this : instance;
 
         map = GameObject.FindGameObjectWithTag("Map");
         mapCanvas = GameObject.FindGameObjectWithTag("MapCanvas");

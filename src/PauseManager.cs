@@ -54,8 +54,8 @@ public class PauseManager : MonoBehaviour
 
     private void Awake()
     {
-        // The first instance is kept. A later PauseManager's Awake does not replace it.
-        instance = instance ?? this;
+        // The first instance is kept while it lives. A later PauseManager's Awake replaces it only once it was destroyed.
+        instance = instance == null ? this : instance;
     }
 
     /// <summary>

@@ -225,6 +225,26 @@ public class MenuTests : MenuTest
     }
 
     [Fact]
+    public void AGameManagerPlacedInARoomTakesOverFromTheOneTheLastLoadDestroyed()
+    {
+        GameManager placed = null;
+        Engine.RegisterScene(Menus.Room, () =>
+        {
+            GameObject ui = Scenes.Make("UserInterface");
+            foreach (string tag in new[] { "MapCanvas", "MenuCanvas", "OptionsCanvas" }) Scenes.Make(tag, ui.transform, tag);
+            foreach (string tag in new[] { "Map", "MapCamera", "MiniMapCamera" }) Scenes.Make(tag, null, tag);
+            placed = Scenes.Make("GameManager").AddComponent<GameManager>();
+        });
+        for (int load = 0; load < 2; load++)
+        {
+            SceneManager.LoadScene(Menus.Room);
+            Step(5);
+            Assert.Same(placed, GameManager.Instance);
+        }
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void QuitFromThePauseMenuAsksThenGoesThroughTheBlackScreenToTheMainMenu()
     {
         StartNewGame();
