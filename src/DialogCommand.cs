@@ -49,9 +49,9 @@ public class DialogCommand : ICommand
             {
 				return;
             }
-			DialogManager.Instance.StartDialog(_dialogContainer);
-
 			InputManager.Instance.ChangeStateTo(GameState.Dialog);
+
+			DialogManager.Instance.StartDialog(_dialogContainer);
 		}
 		
 		if(InputManager.Instance.CurrentGameState != GameState.Dialog)

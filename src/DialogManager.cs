@@ -244,7 +244,7 @@ public class DialogManager : MonoBehaviour
     /// <summary>
     /// Resumes entities, marks the dialog finished and hands input back to the InGame state.
     /// </summary>
-    private void EndDialog()
+    public void EndDialog()
     {
         if (_dialogContainerObject.Animator != null)
         {

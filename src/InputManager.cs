@@ -246,8 +246,7 @@ public class InputManager : MonoBehaviour
                 }
                 if (_player0Input.GetButtonDown("Leave"))
                 {
-                    PauseManager.Instance.PauseAll();
-                    inputManagerInstance.ChangeStateTo(GameState.Menu);
+                    DialogManager.Instance.EndDialog();
                     InputMode = InputMode.InGame;
                     break;
                 }

@@ -128,9 +128,14 @@ public class DialogTests : EngineTest
     }
 
     [Fact]
-    public void AWalkInDialogTakesNextAndSkip()
+    public void AWalkInDialogTakesNextSkipAndLeave()
     {
-        Dialogs.LoadRoom(() => Dialogs.DialogZone(2f, 3f, MissionType.Story, "Gate"));
+        GameObject enemy = null;
+        Dialogs.LoadRoom(() =>
+        {
+            Dialogs.DialogZone(2f, 3f, MissionType.Story, "Gate");
+            enemy = Dialogs.Entity("Beetle", Dialogs.Enemies, 10f, UnitFaction.Enemy);
+        });
         WalkTo(2f);
         Assert.Equal(GameState.Dialog, InputManager.Instance.CurrentGameState);
 
@@ -140,6 +145,16 @@ public class DialogTests : EngineTest
         Press("Skip");
         Assert.Equal("DialogBox_Close", Dialogs.Box().GetComponent<Animator>().CurrentStateName);
         Assert.Equal(GameState.InGame, InputManager.Instance.CurrentGameState);
+
+        // Leave, in the next visit's dialog, goes back to the game as well.
+        WalkTo(0f);
+        WalkTo(2f);
+        Assert.Equal(GameState.Dialog, InputManager.Instance.CurrentGameState);
+        Press("Leave");
+        Step(2);
+        Assert.Equal(GameState.InGame, InputManager.Instance.CurrentGameState);
+        Assert.Equal("DialogBox_Close", Dialogs.Box().GetComponent<Animator>().CurrentStateName);
+        Assert.True(enemy.GetComponent<UnityPhysics>().enabled);
         Assert.Empty(Engine.Exceptions);
     }
 
