@@ -393,6 +393,8 @@ public class OptionsMenu : MonoBehaviour
             // Resolution is applied last with the saved fullscreen flag, so it is not left
             // windowed by the earlier fullScreen assignment alone.
             Screen.SetResolution(_optionsSettings.CurrentResolution.width, _optionsSettings.CurrentResolution.height, _optionsSettings.IsFullScreen);
+            int savedIndex = System.Array.FindIndex(_resolutions, r => r.width == _optionsSettings.CurrentResolution.width && r.height == _optionsSettings.CurrentResolution.height);
+            if (savedIndex >= 0) _currentResolutionIndex = savedIndex;
         }
         
         LoadSettings();
@@ -427,8 +429,8 @@ public class OptionsMenu : MonoBehaviour
     }
     private void LoadCurrentResoulution()
     {
-        // Shows the label without the arrow markers. _currentResolutionIndex comes from Awake, or
-        // from the last pick made on this screen.
+        // Shows the label without the arrow markers. _currentResolutionIndex comes from Awake, the
+        // loaded settings, or the last pick made on this screen.
         _videoButtonsWithOption[1].Option.GetComponent<TMP_Text>().text = _resolutionOptions[_currentResolutionIndex];
     }
 
@@ -440,8 +442,7 @@ public class OptionsMenu : MonoBehaviour
     }
 
     /// <summary>
-    /// Saves the resolution from Screen.currentResolution. Unity's SetResolution can take effect
-    /// after this frame, so the stored value may not yet be the one just chosen.
+    /// Saves the resolution picked in the list, the one SaveCurrentResoulution applies.
     /// </summary>
     public void SaveSettingsAsJson()
     {
@@ -451,7 +452,7 @@ public class OptionsMenu : MonoBehaviour
         {
             IsFullScreen = _videoButtonsWithOption[0].Option.GetComponent<Toggle>().isOn,
             IsVsyncOn = _videoButtonsWithOption[2].Option.GetComponent<Toggle>().isOn,
-            CurrentResolution = Screen.currentResolution,
+            CurrentResolution = _resolutions[_currentResolutionIndex],
             MasterVolume = _audioManager.MasterVolume,
             MusicVolume = _audioManager.MusicVolume,
             SfxVolume = _audioManager.SfxVolume

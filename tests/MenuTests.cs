@@ -124,6 +124,14 @@ public class MenuTests : MenuTest
         Assert.False(Screen.fullScreen);
         Assert.Equal(900, Screen.currentResolution.height);
         Assert.Equal(0.8f, FMODUnity.RuntimeManager.BusVolumes["bus:/Master/Sfx"], 3);
+
+        // The options show the loaded resolution and keep it on leaving.
+        Press("SelectVertical=-1");
+        Press("SelectVertical=-1");
+        Press("Confirm");
+        Assert.Equal("1600 x 900", GameObject.Find("ResolutionText").GetComponent<TMP_Text>().text);
+        Press("LeaveOptions");
+        Assert.Equal(900, Screen.currentResolution.height);
         Assert.Empty(Engine.Exceptions);
     }
 
