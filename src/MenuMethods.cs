@@ -213,8 +213,8 @@ public class MenuMethods : MonoBehaviour
 
 
     /// <summary>
-    /// Resets the highlight to the first button so the next pause starts at the top, but the width
-    /// is not reset here.
+    /// Resets the highlight and, with scaling, the width to the first button so the next pause
+    /// starts at the top.
     /// </summary>
     public void Resume()
     {
@@ -226,6 +226,10 @@ public class MenuMethods : MonoBehaviour
         _currentSelectedButton = _buttons[_currentButtonIndex];
 
         SetButtonTextColor();
+        if (_isButtonScaling)
+        {
+            SetButtonWidth();
+        }
         GameManager.Instance.ChangeMenuCanvasActiveState(false);
     }
 
@@ -279,5 +283,9 @@ public class MenuMethods : MonoBehaviour
         _previousSelectedButton = _currentSelectedButton;
         _currentSelectedButton = _buttons[_currentButtonIndex];
         SetButtonTextColor();
+        if (_isButtonScaling)
+        {
+            SetButtonWidth();
+        }
     }
 }
