@@ -287,6 +287,12 @@ public class AiHelperFunctions
 
     public bool IsPlayerInSight(float detectionRange, Vector3 footPos3D, Vector3 headPos3D)
     {
+        // Player is null
+        if (_player == null)
+        {
+            return false;
+        }
+
         // To Vector
         Vector2 footPos = new Vector2(footPos3D.x, footPos3D.y);
         Vector2 bodyPos = new Vector2(headPos3D.x, headPos3D.y);

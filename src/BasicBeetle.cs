@@ -52,7 +52,7 @@ public class BasicBeetle : MonoBehaviour
             // Extra check if the entity was hit to turn around
             if (_lastState != StateType.Hit && Controller.GetCurrentState() == StateType.Hit)
             {
-                if (_aiHelper.IsLookingInPlayerDirection(_moveRight, transform.position))
+                if (!_aiHelper.IsLookingInPlayerDirection(_moveRight, transform.position))
                 {
                     _moveRight = !_moveRight;
                 }

@@ -121,7 +121,7 @@ public class Bat : MonoBehaviour
     {
         // Only the first frame of a Hit triggers fleeing; staying in Hit does not restart the flee
         // timer.
-        if (_previousState != StateType.Hit && _entityController.GetCurrentState() == StateType.Hit)
+        if (_fleeAfterHit && _previousState != StateType.Hit && _entityController.GetCurrentState() == StateType.Hit)
         {
             ChangeBehaviourTo(BatBehaviour.RunFromPlayer);
         }

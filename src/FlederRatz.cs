@@ -88,11 +88,10 @@ public class FlederRatz : MonoBehaviour
     
     private void GatherInformation()
     {
-        // Facing the player uses the shorter back range, and facing away uses the longer range.
-        // This looks reversed compared with the field names.
+        // Facing the player uses the longer range, and facing away uses the shorter back range.
         float perceptionRange = _aiHelper.IsLookingInPlayerDirection(_moveRight, transform.position)
-            ? _perceptionRangeBack
-            : _perceptionRange;
+            ? _perceptionRange
+            : _perceptionRangeBack;
         
         _lastEntityToPlayer = _entityToPlayer;
         _entityToPlayer = _aiHelper.GetPositionToPlayer(transform.position);

@@ -82,6 +82,21 @@ public class EnemyTests : EngineTest
     }
 
     [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AHitPatrollerTurnsToFaceThePlayer(bool facingRight)
+    {
+        GameObject beetle = Place(() => Enemies.BasicBeetle(new Vector2(4f, 0f), facingRight));
+        EntityController entity = beetle.GetComponent<EntityController>();
+        Step(5);
+
+        entity.ReceiveDamage(1);
+        Step(40);
+        Assert.False(entity.IsMovingRight());
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Theory]
     [InlineData(Enemies.Kind.Skeleton, 4f)]
     [InlineData(Enemies.Kind.CrystalSlime, 5f)]
     [InlineData(Enemies.Kind.Worm, 4f)]
@@ -133,6 +148,17 @@ public class EnemyTests : EngineTest
         Assert.True(StepUntil(() => _playerEntity.GetCurrentHp() < 5, 60), "the dive missed");
         Assert.True(flyer.transform.position.y < 1.5f, "y=" + flyer.transform.position.y);
         Assert.Empty(Engine.Exceptions);
+    }
+
+    [Theory]
+    [InlineData(false, "ChasingPlayer")]
+    [InlineData(true, "Normal")]
+    public void AFlyerSeesThePlayerFartherAheadThanBehind(bool facingRight, string behaviour)
+    {
+        // 15 away: past the back range (10), within the range ahead (20).
+        GameObject flyer = Place(() => Enemies.FlederRatz(new Vector2(15f, 3f), facingRight), Ceiling);
+        Step(5);
+        Assert.Equal(behaviour, Serialized.Get(flyer.GetComponent<FlederRatz>(), "_currentBehaviour").ToString());
     }
 
     [Fact]
@@ -259,6 +285,19 @@ public class EnemyTests : EngineTest
         Step(60);
 
         Assert.True(DistanceToPlayer(enemy) > distance + 2f, "from " + distance + " to " + DistanceToPlayer(enemy));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ABatSetNotToFleeKeepsChasingWhenHit()
+    {
+        GameObject bat = Place(() => Enemies.Bat(new Vector2(4f, 2f), false), Ceiling);
+        Serialized.Set(bat.GetComponent<Bat>(), "_fleeAfterHit", false);
+        Step(10);
+
+        bat.GetComponent<EntityController>().ReceiveDamage(1);
+        Step(10);
+        Assert.Equal("ChasingPlayer", Serialized.Get(bat.GetComponent<Bat>(), "_currentBehaviour").ToString());
         Assert.Empty(Engine.Exceptions);
     }
 
