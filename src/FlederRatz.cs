@@ -311,9 +311,9 @@ public class FlederRatz : MonoBehaviour
                             float floatingX = ((_minAttackRange + _maxAttackRange) * 0.5f);
                             float chargingX = _entityToPlayer.x < 0 ? playerPos.x + floatingX : playerPos.x - floatingX;
 
-                            // With no floor or ceiling within 10, chargingY stays 0, which is
-                            // world height zero.
-                            float chargingY = 0;
+                            // With no floor or ceiling within 10, the bat charges _maxChargingHeight
+                            // above the player.
+                            float chargingY = playerPos.y + _maxChargingHeight;
                             
                             
                             // With both floor and ceiling, the height is capped to leave 1 unit of

@@ -124,11 +124,10 @@ public class Ghost : MonoBehaviour {
             _moveAwayTimeStamp = Time.time + _moveAwayWhenHitTime + offset;
 
             var directionpVector = (Vector3) _aiHelper.GetPositionToPlayer(transform.position);
-            // The rotation built here is discarded, so the escape direction is straight away from
-            // the player with no angular jitter.
-            Quaternion.AngleAxis(((float)rng.NextDouble() - 0.5f) * 45.0f, Vector3.forward);
+            // The escape direction points away from the player, turned by up to 22.5 degrees either way.
+            Quaternion jitter = Quaternion.AngleAxis(((float)rng.NextDouble() - 0.5f) * 45.0f, Vector3.forward);
 
-            _moveAwayVector = (-directionpVector.normalized);
+            _moveAwayVector = jitter * (-directionpVector.normalized);
         }
         
     }

@@ -323,7 +323,7 @@ public class Wolf : MonoBehaviour
 				} else if (!_growlExecuted) {
 					_entityController.Attack<Growl>();
 					_speed = 0.0f;
-				} else if (Mathf.Abs(_entityToPlayer.x) > _attackRange && state != StateType.Skill) {
+				} else if (state != StateType.Skill) {
 					if (!_aiHelper.IsLookingInPlayerDirection(_moveRight, transform.position)) {
 						_moveRight = !_moveRight;
 					}
