@@ -175,7 +175,7 @@ public class GolemStoneFeet : MonoBehaviour
                     // Introduce branching by changing velocity components
                     newY = newY > 0 ? newY - changeMagn : newY + changeMagn;
                     newX = newX > 0 ? newX + changeMagn * 0.7f : newX - changeMagn * 0.7f;
-                    newZ = newZ > 0 ? changeMagn * 0.3f : -changeMagn * 0.3f;
+                    newZ = newZ > 0 ? newZ + changeMagn * 0.3f : newZ - changeMagn * 0.3f;
 
                     // Apply the modified velocity
                     _velocities[i] = new Vector3(newX, newY, newZ);

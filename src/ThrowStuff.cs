@@ -46,10 +46,10 @@ public class ThrowStuff : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // While health is 0 or below, nothing is spawned.
+        // At health 0 or below the trap switches itself off and spawns nothing.
         if (_entityStats.Health <= 0)
         {
-            gameObject.SetActive(true);
+            gameObject.SetActive(false);
             return; 
         }
         if (_unityPhysics.IsPaused)
