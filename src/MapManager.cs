@@ -105,19 +105,22 @@ public class MapManager : MonoBehaviour
         {
             string tileMapId = tile.Key;
             OpenMapTile(tileMapId, tile.Value);
-            // A tile missing from tresureChests counts as not opened.
+            // A tile missing from tresureChests counts as not opened. The symbol toggles, so it
+            // is swapped once per tile: for an opened chest or else for the first collected item.
             if(tresureChests.ContainsKey(tileMapId) && tresureChests[tileMapId])
             {
                 _maskActivator.ShowOpenChestSymbol(tileMapId);
+                continue;
             }
 
             // Collectibles are matched by substring. Tile "R1" matches the keys "R1_a" and
-            // "R12_a". Every tile walks the whole collectible dictionary.
+            // "R12_a".
             foreach (KeyValuePair<string, bool> collectible in collectibles)
             {
                 if (collectible.Key.Contains(tileMapId) && collectible.Value)
                 {
                     _maskActivator.ShowOpenChestSymbol(tileMapId);
+                    break;
                 }
             }
         }

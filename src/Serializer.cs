@@ -595,6 +595,9 @@ public class Serializer : MonoBehaviour
 	/// <returns></returns>
 	public bool GetNpcState(string npcId)
 	{
+		if (!_gameProgress.Npcs.ContainsKey(npcId))
+			return false;
+
 		return _gameProgress.Npcs[npcId];
 	}
 

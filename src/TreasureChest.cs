@@ -16,10 +16,11 @@ public class TreasureChest : MonoBehaviour, ITriggerable
     [SerializeField] [EventRef] private string _openChestSound;
 
     /// <summary>
-    /// There is no guard here; callers must check HasAlreadyBeenTriggered to avoid a second drop.
+    /// An already opened chest ignores the trigger, so it never drops or saves a second time.
     /// </summary>
     public void Trigger(string message)
     {
+        if (_hasAlreadyBeenTriggered) return;
         //saving state
         Serializer.Instance.TreasureChestChanged(MapTileId, true);
         MapManager.Instance.ShowOpenChestSymbol(MapTileId);

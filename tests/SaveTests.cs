@@ -72,12 +72,20 @@ public class SaveTests : MenuTest
             RoomId = Menus.Room, PlayerHealth = 5, PlayerMaxHealth = 5,
             DiscoveredMapTiles = new Dictionary<string, float> { { "R0_West", 0f }, { "R1_Vault", 0f } },
             TresureChests = new Dictionary<string, bool> { { "R0_West", true } },
-            Collectibles = new Dictionary<string, bool> { { "R1_Vault_heartPiece", false } },
+            Collectibles = new Dictionary<string, bool> { { "R1_Vault_heartPiece", false }, { "R0_West_key", true } },
         });
         Continue();
 
         Assert.Equal((false, true), Symbols("R0_West"));
         Assert.Equal((true, false), Symbols("R1_Vault"));
+
+        // A tile with two collected items shows the opened symbol all the same.
+        Transform east = GameObject.Find("R0_East").transform;
+        Scenes.Make("ChestClosed", east, "ItemSymbol");
+        Scenes.Make("ChestOpened", east, "ItemSymbol").SetActive(false);
+        MapManager.Instance.LoadDiscoveredMapTiles(new Dictionary<string, float> { { "R0_East", 0f } },
+            new Dictionary<string, bool>(), new Dictionary<string, bool> { { "R0_East_a", true }, { "R0_East_b", true } });
+        Assert.Equal((false, true), Symbols("R0_East"));
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -140,6 +148,7 @@ public class SaveTests : MenuTest
             Assert.False(objects[id].activeSelf, id);
         }
         Assert.True(objects["chest2"].activeSelf);
+        Assert.False(Serializer.Instance.GetNpcState("npc2"));
         Assert.True(objects["bridge1"].activeSelf);
         Assert.True(particles.isPlaying);
         Assert.Equal(5f, noise.m_AmplitudeGain);

@@ -514,6 +514,7 @@ public class WorldTests : EngineTest
         World.Teleport(Scenes.Room000Chest.x + 1f);
         Step(2);
         PressUp();
+        GameObject.Find("TreasureChest").GetComponent<TreasureChest>().Trigger("");
         Step(10);
         Assert.Empty(Object.FindObjectsOfType<Heart>());
         Assert.Equal(1, World.OneShots("event:/Environment/Chest_Open"));
