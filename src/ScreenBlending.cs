@@ -48,8 +48,8 @@ public class ScreenBlending : MonoBehaviour
     private float _visibility = 1.0f;
 
     /// <summary>
-    /// Defaults to Visible, the first enum value, so under TimedFadeBack a fade-out begins once
-    /// Time.time passes _fullVisibleTime.
+    /// Starts Visible or Invisible as _initialVisible says; from Visible under TimedFadeBack a
+    /// fade-out begins once Time.time passes _fullVisibleTime.
     /// </summary>
     private FadingState _activeState;
 
@@ -67,6 +67,7 @@ public class ScreenBlending : MonoBehaviour
     void Start()
     {
         _visibility = _initialVisible ? 1.0f : 0.0f;
+        _activeState = _initialVisible ? FadingState.Visible : FadingState.Invisible;
         _screenBlender.color = _fadeColor;
     }
 
@@ -98,6 +99,11 @@ public class ScreenBlending : MonoBehaviour
 
                 if (dt > _fadingTime)
                 {
+                    // A frame that steps past the end still calls what the fade has not called yet.
+                    _currentSecondCallback?.Invoke();
+                    _currentSecondCallback = null;
+                    _currentThirdCallback?.Invoke();
+                    _currentThirdCallback = null;
                     _activeState = FadingState.Invisible;
                     _lastStateChangeTime = Time.time;
                     _visibility = 0.0f;

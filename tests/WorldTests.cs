@@ -415,6 +415,29 @@ public class WorldTests : EngineTest
     }
 
     [Fact]
+    public void TheOverlayStartsHiddenWhenSetSoAndAFadeCallsEachCallbackOnce()
+    {
+        World.LoadRoom(() => Serialized.Set(World.Loader.BlendScreen, "_initialVisible", false));
+        ScreenBlending blending = World.Loader.BlendScreen;
+        SpriteRenderer overlay = blending.GetComponent<SpriteRenderer>();
+        float highest = 0f;
+        for (int i = 0; i < 60; i++)
+        {
+            Step();
+            highest = Mathf.Max(highest, overlay.color.a);
+        }
+        Assert.Equal(0f, highest);
+
+        // No frame of this fade-out falls in its last hundredth.
+        blending.FadingTime = 0.49f;
+        var calls = new List<int>();
+        blending.StartBlending(() => calls.Add(1), () => calls.Add(2), () => calls.Add(3));
+        Step(120);
+        Assert.Equal(new[] { 1, 2, 3 }, calls);
+        Assert.Equal(0f, overlay.color.a);
+    }
+
+    [Fact]
     public void TheTorchFlickersTheBackdropLagsBehindTheCameraAndTheBirdPecksOnItsInterval()
     {
         Load("Room000");
