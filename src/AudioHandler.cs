@@ -10,8 +10,8 @@ public class AudioHandler : MonoBehaviour
     private AudioManager _audioManager;
 
     /// <summary>
-    /// The music tag is applied on Start, which runs after every Awake, so a persistent
-    /// AudioManager has already removed any duplicate copy.
+    /// The music tag is applied on Start, which runs after every Awake, so a duplicate
+    /// AudioManager has already dropped its tag and the lookup finds the persistent one.
     /// </summary>
     void Start()
     {

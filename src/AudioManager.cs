@@ -91,10 +91,12 @@ public class AudioManager : MonoBehaviour
         _sfxBus = FMODUnity.RuntimeManager.GetBus("bus:/Master/Sfx");
 
         // This search counts this object too, so a count above one means another manager already
-        // persists and this copy destroys itself.
+        // persists and this copy destroys itself. Destroy waits for the frame's end, so the copy
+        // drops its tag at once and later lookups find only the persistent manager.
         GameObject[] audioManager = GameObject.FindGameObjectsWithTag("AudioManager");
         if (audioManager.Length > 1)
         {
+            this.gameObject.tag = "Untagged";
             Destroy(this.gameObject);
         }
         else if (audioManager.Length == 1)

@@ -41,10 +41,13 @@ public class SerializeParticles : MonoBehaviour
                 item.Play();
             }
 
-            // Both sounds play only when both are set; if either is empty, neither plays.
-            if (!string.IsNullOrEmpty(_particleSounds) && !string.IsNullOrEmpty(_particleSounds2))
+            // Each sound plays when it is set.
+            if (!string.IsNullOrEmpty(_particleSounds))
             {
                 RuntimeManager.PlayOneShotAttached(_particleSounds, gameObject);
+            }
+            if (!string.IsNullOrEmpty(_particleSounds2))
+            {
                 RuntimeManager.PlayOneShotAttached(_particleSounds2, gameObject);
             }
             
