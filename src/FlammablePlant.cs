@@ -99,10 +99,8 @@ public class FlammablePlant : MonoBehaviour, IFlammable
                 foreach (var holder in _colliders)
                 {
                     holder.enabled = false;
-                    // With an empty collider list the flag stays true, so the optional trigger
-                    // fires every frame after the threshold.
-                    _isColliderActive = false;
                 }
+                _isColliderActive = false;
             }
 
             if (currentStep < 0.6f)

@@ -158,9 +158,8 @@ public class HandleDoor : MonoBehaviour, ITriggerable
 
     public void SetHasAlreadyBeenTriggeredState(bool value)
     {
-        // Ignores the argument, so the flag can only become true here; Trigger never sets it, so
-        // doors stay reusable.
-        _hasAlreadyBeenTriggered = true;
+        // Trigger never sets the flag, so doors stay reusable.
+        _hasAlreadyBeenTriggered = value;
     }
 
     public void Trigger(string message = "")

@@ -39,9 +39,9 @@ public class InteractionTrigger : MonoBehaviour
 
     private void Awake()
     {
-        // Runs before the null check in Start, so an unassigned AssosiatedGameObject throws here
-        // first.
-        _triggerableScript = AssosiatedGameObject.GetComponent<ITriggerable>();
+        // An unassigned AssosiatedGameObject is left to Start, which switches the trigger off.
+        if (AssosiatedGameObject != null)
+            _triggerableScript = AssosiatedGameObject.GetComponent<ITriggerable>();
         _hintPos = transform.GetChild(0);
         // Input is read from the Rewired player registered as "Player0".
         _player0Input = Rewired.ReInput.players.GetPlayer("Player0");

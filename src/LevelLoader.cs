@@ -82,12 +82,12 @@ public class LevelLoader : MonoBehaviour
         // manager.
         if (SceneManager.GetActiveScene().name != "Room000")
         {
-            TryAddObjectToDontDestroyOnLoad("Main Cam", _mainCam.gameObject);
-            ResetManager.Instance.MainCamera = _mainCam.gameObject;
+            TryAddObjectToDontDestroyOnLoad("Main Cam", _mainCam?.gameObject);
+            ResetManager.Instance.MainCamera = _mainCam?.gameObject;
         }
 
-        TryAddObjectToDontDestroyOnLoad("User Interface", _userInterface.gameObject);
-        ResetManager.Instance.AddToDontDestroy(_userInterface.gameObject);
+        TryAddObjectToDontDestroyOnLoad("User Interface", _userInterface?.gameObject);
+        ResetManager.Instance.AddToDontDestroy(_userInterface?.gameObject);
     }
 
     private bool DeleteRexObjectsMarkedForDelete()

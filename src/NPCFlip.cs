@@ -24,18 +24,18 @@ public class NPCFlip : MonoBehaviour
        
     }
 
-    public void OnTriggerEnter2D()
+    public void OnTriggerEnter2D(Collider2D collision)
     {
-        // Flips on every entry and back on exit, so each enter and exit pair leaves the sprite as
-        // it was.
-        if(_NPC.GetComponent<SpriteRenderer>()!=null)
+        // Flips on every entry of the player and back on exit, so each enter and exit pair leaves
+        // the sprite as it was.
+        if(collision.CompareTag("Player") && _NPC.GetComponent<SpriteRenderer>()!=null)
         _NPC.GetComponent<SpriteRenderer>().flipX = !_NPC.GetComponent<SpriteRenderer>().flipX;
     }
 
-    public void OnTriggerExit2D()
+    public void OnTriggerExit2D(Collider2D collision)
     {
-        // After the flag is set no further exits flip the sprite.
-        if (_marked)
+        // Other colliders and, after the flag is set, any further exits do not flip the sprite.
+        if (_marked || !collision.CompareTag("Player"))
         {
             return;
         }
