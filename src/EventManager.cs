@@ -34,7 +34,7 @@ public class EventManager : MonoBehaviour
 
     void Awake()
     {
-        instance = instance ?? this;
+        instance = instance == null ? this : instance;
     }    
 
     public void SpawnDrop(Vector2 position, float dropChance, int dropAmount, Drop drop = Drop.Heart)

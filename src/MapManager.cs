@@ -45,8 +45,8 @@ public class MapManager : MonoBehaviour
 
     private void Awake()
     {
-        // The first instance is kept. A later MapManager's Awake does not replace it.
-        instance = instance ?? this;
+        // The first instance is kept while it lives. A later MapManager's Awake replaces it only once it was destroyed.
+        instance = instance == null ? this : instance;
 
         // Init throws when GameManager has no map, so creating this manager in a scene without a
         // map fails in Awake.

@@ -44,8 +44,8 @@ public class ResetManager : MonoBehaviour
 
     void Awake()
     {
-        // The first instance is kept. A later ResetManager's Awake does not replace it.
-        instance = instance ?? this;
+        // The first instance is kept while it lives. A later ResetManager's Awake replaces it only once it was destroyed.
+        instance = instance == null ? this : instance;
     }
 
     public void AddToDontDestroy(GameObject obj)

@@ -233,21 +233,24 @@ public class MenuTests : MenuTest
     }
 
     [Fact]
-    public void AGameManagerPlacedInARoomTakesOverFromTheOneTheLastLoadDestroyed()
+    public void ManagersPlacedInARoomTakeOverFromTheOnesTheLastLoadDestroyed()
     {
         GameManager placed = null;
+        EventManager events = null;
         Engine.RegisterScene(Menus.Room, () =>
         {
             GameObject ui = Scenes.Make("UserInterface");
             foreach (string tag in new[] { "MapCanvas", "MenuCanvas", "OptionsCanvas" }) Scenes.Make(tag, ui.transform, tag);
             foreach (string tag in new[] { "Map", "MapCamera", "MiniMapCamera" }) Scenes.Make(tag, null, tag);
             placed = Scenes.Make("GameManager").AddComponent<GameManager>();
+            events = Scenes.Make("EventManager").AddComponent<EventManager>();
         });
         for (int load = 0; load < 2; load++)
         {
             SceneManager.LoadScene(Menus.Room);
             Step(5);
             Assert.Same(placed, GameManager.Instance);
+            Assert.Same(events, EventManager.Instance);
         }
         Assert.Empty(Engine.Exceptions);
     }
