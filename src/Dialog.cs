@@ -68,8 +68,8 @@ public class Dialog : MonoBehaviour, ITriggerable
             return;
         }
 
-        DialogManager.Instance.StartDialog(_dialogContainers[_currentIndex]);
         InputManager.Instance.ChangeStateTo(GameState.Dialog);
+        DialogManager.Instance.StartDialog(_dialogContainers[_currentIndex]);
         _dialogStarted = true;
         _hasAlreadyBeenTriggered = true;
 

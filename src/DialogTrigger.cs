@@ -21,8 +21,8 @@ public class DialogTrigger : MonoBehaviour
             {
                 return;
             }
-            DialogManager.Instance.StartDialog(dialog);
             InputManager.Instance.ChangeStateTo(GameState.Dialog);
+            DialogManager.Instance.StartDialog(dialog);
             _active = true;
         }
     }
