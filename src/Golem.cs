@@ -55,7 +55,7 @@ public class Golem : MonoBehaviour
     [SerializeField] private Transform _clawPosFrontFist;
     [SerializeField] private Transform _homingPosFrontFist;
     [SerializeField] private Transform _homingPosBackFist;
-    [SerializeField] private Transform leftLevelBounds;
+    [SerializeField] private Transform _leftLevelBounds;
     [SerializeField] private Transform _rightLevelBounds;
 
 
@@ -715,7 +715,7 @@ public class Golem : MonoBehaviour
         float relativeProbabilityBackward = 0f;
 
         float distMid2Right = _rightLevelBounds.position.x - transform.position.x;
-        float distMid2Left = transform.position.x - leftLevelBounds.position.x;
+        float distMid2Left = transform.position.x - _leftLevelBounds.position.x;
 
         if (_moveRight)
         {
@@ -986,7 +986,7 @@ public class Golem : MonoBehaviour
         fistScript.transform.position = position;
 
         HailOfRocks hail = fistScript.GetComponentInChildren<HailOfRocks>(true);
-        hail._spawnPosLeft = leftLevelBounds;
+        hail._spawnPosLeft = _leftLevelBounds;
         hail._spawnPosRight = _rightLevelBounds;
         hail._shakeCameraHandle = _shakeCamHandle;
         // Each respawn costs the golem health. This is why IsSpawnFistPossible demands a margin

@@ -350,7 +350,7 @@ public static class Bosses
             ("_hailOfRocksPosFrontFist", Point(t, "HailFront", 1.5f, 7f)), ("_hailOfRocksPosBackFist", Point(t, "HailBack", -1.5f, 7f)),
             ("_clawPosFrontFist", Point(t, "ClawFront", 3.5f, 1.2f)),
             ("_homingPosFrontFist", Point(t, "HomingFront", 3f, 5f)), ("_homingPosBackFist", Point(t, "HomingBack", -3f, 5f)),
-            ("leftLevelBounds", fight.LeftBound), ("_rightLevelBounds", fight.RightBound),
+            ("_leftLevelBounds", fight.LeftBound), ("_rightLevelBounds", fight.RightBound),
             ("_attackConfigurations", Structs<Golem>("AttackConfiguration",
                 Attack("Punch", 2.5f, false), Attack("FirePunch", 2.5f, false), Attack("DoublePunch", 2.5f, false),
                 Attack("FireDoublePunch", 2.5f, false), Attack("Claw", 2.5f, false), Attack("FireClaw", 2.5f, false),
