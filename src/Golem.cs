@@ -11,19 +11,6 @@ using UnityEngine;
 // </summary>
 public class Golem : MonoBehaviour
 {
-    #region Constructors
-
-    /// <summary>
-    /// The public parameterless constructor does nothing; Unity creates MonoBehaviours itself, so
-    /// all setup happens in Start rather than here.
-    /// </summary>
-    public Golem()
-    {
-    }
-
-    #endregion
-
-
     private bool _moveRight = true;
 
     #region Inspector Fields
