@@ -55,13 +55,11 @@ public class ThrowRocks : Skill
 
     private void SpawnRock()
     {
-        // The flag is true when facing right, despite its name; rocks get flipY only when facing
-        // left.
-        bool isLeft = this.EntityController.CurrentOrientation == EntityController.Orientation.Right;
+        bool isFacingRight = this.EntityController.CurrentOrientation == EntityController.Orientation.Right;
         int spriteNr = SelectObject();
         GameObject rock = Instantiate(_rock, _spawnPos.position, Quaternion.identity);
         rock.GetComponent<SpriteRenderer>().sprite = _rockSprites[spriteNr];
-        if (!isLeft)
+        if (!isFacingRight)
         {
             rock.GetComponent<SpriteRenderer>().flipY = true;
         }
