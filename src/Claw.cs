@@ -36,7 +36,7 @@ public class Claw : Skill
         var ownFaction = EntityController.GetUnitFaction();
         var entityControllers = outList.Where(c => c.GetComponent<EntityController>() != null).Select(col => col.GetComponent<EntityController>());
 
-        bool right = false;
+        bool isLeft = false;
 
         foreach (var entityController in entityControllers)
         {
@@ -48,10 +48,9 @@ public class Claw : Skill
                 {
                     foreach (var forceOverTime in _enemyKnockback)
                     {
-                        // right is true when the target is left of the attacker.
-                        right = entityController.transform.position.x - EntityController.transform.position.x < 0;
+                        isLeft = entityController.transform.position.x - EntityController.transform.position.x < 0;
 
-                        entityController.ApplyForce(forceOverTime, false, right, true, false);
+                        entityController.ApplyForce(forceOverTime, false, isLeft, true, false);
                     }
 
                     entityController.ReceiveDamage(Damage);

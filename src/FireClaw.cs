@@ -48,7 +48,7 @@ public class FireClaw : Skill
         var ownFaction = EntityController.GetUnitFaction();
         var entityControllers = outList.Where(c => c.GetComponent<EntityController>() != null).Select(col => col.GetComponent<EntityController>());
 
-        bool right = false;
+        bool isLeft = false;
 
         foreach (var entityController in entityControllers)
         {
@@ -62,11 +62,9 @@ public class FireClaw : Skill
                 {
                     foreach (var forceOverTime in _enemyKnockback)
                     {
-                        // right is true when the target is left of the attacker; it is passed to
-                        // ApplyForce for every knockback entry.
-                        right = entityController.transform.position.x - EntityController.transform.position.x < 0;
+                        isLeft = entityController.transform.position.x - EntityController.transform.position.x < 0;
 
-                        entityController.ApplyForce(forceOverTime, false, right, true, false);
+                        entityController.ApplyForce(forceOverTime, false, isLeft, true, false);
                     }
 
                     // Damage is dealt once per entity even if the knockback list is empty.

@@ -45,7 +45,7 @@ public class FireDoublePunch : Skill
         var ownFaction = EntityController.GetUnitFaction();
         var entityControllers = outList.Where(c => c.GetComponent<EntityController>() != null).Select(col => col.GetComponent<EntityController>());
 
-        bool right = false;
+        bool isLeft = false;
 
         foreach (var entityController in entityControllers)
         {
@@ -60,9 +60,9 @@ public class FireDoublePunch : Skill
                     {
                         // true when the target is left of the attacker; every knockback entry gets
                         // the same direction.
-                        right = entityController.transform.position.x - EntityController.transform.position.x < 0;
+                        isLeft = entityController.transform.position.x - EntityController.transform.position.x < 0;
 
-                        entityController.ApplyForce(forceOverTime, false, right, true, false);
+                        entityController.ApplyForce(forceOverTime, false, isLeft, true, false);
                     }
 
                     entityController.ReceiveDamage(Damage);

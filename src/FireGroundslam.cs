@@ -44,7 +44,7 @@ public class FireGroundslam : Skill
         var ownFaction = EntityController.GetUnitFaction();
         var entityControllers = outList.Where(c => c.GetComponent<EntityController>() != null).Select(col => col.GetComponent<EntityController>());
 
-        bool right = false;
+        bool isLeft = false;
 
         foreach (var entityController in entityControllers)
         {
@@ -56,9 +56,9 @@ public class FireGroundslam : Skill
                     foreach (var forceOverTime in _enemyKnockback)
                     {
                         // true means the target is on the attacker's left.
-                        right = entityController.transform.position.x - EntityController.transform.position.x < 0;
+                        isLeft = entityController.transform.position.x - EntityController.transform.position.x < 0;
 
-                        entityController.ApplyForce(forceOverTime, false, right, true, false);
+                        entityController.ApplyForce(forceOverTime, false, isLeft, true, false);
                     }
 
                     entityController.ReceiveDamage(Damage);

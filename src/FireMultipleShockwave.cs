@@ -61,7 +61,7 @@ public class FireMultipleShockwave : Skill
             .Select((col) => col.GetComponent<EntityController>());
 
         var myControllerFaction = EntityController.GetUnitFaction();
-        bool otherIsMovingRight = false;
+        bool isLeft = false;
 
         foreach (var entity in entitiesInRange)
         {
@@ -73,9 +73,9 @@ public class FireMultipleShockwave : Skill
                 {
                     // True when the target stands left of the caster, which is passed as the
                     // knockback direction flag.
-                    otherIsMovingRight =
+                    isLeft =
                         (entity.transform.position.x - EntityController.transform.position.x) < 0;
-                    entity.ApplyForce(force, false, otherIsMovingRight, true);
+                    entity.ApplyForce(force, false, isLeft, true);
                     
                 }
                 // Damage is dealt once per entity, after all knockback forces in the list have

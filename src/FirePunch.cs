@@ -58,7 +58,7 @@ public class FirePunch : Skill
             .Select((col) => col.GetComponent<EntityController>());
 
         var myControllerFaction = EntityController.GetUnitFaction();
-        bool otherIsMovingRight = false;
+        bool isLeft = false;
 
         foreach (var entity in entitiesInRange)
         {
@@ -67,9 +67,9 @@ public class FirePunch : Skill
             {
                 foreach (ForceOverTime force in _enemyKnockback)
                 {
-                    otherIsMovingRight =
+                    isLeft =
                         (entity.transform.position.x - EntityController.transform.position.x) < 0;
-                    entity.ApplyForce(force, false, otherIsMovingRight, true);
+                    entity.ApplyForce(force, false, isLeft, true);
                     
                 }
                 entity.ReceiveDamage(Damage);

@@ -54,7 +54,7 @@ public class MultipleShockwaves : Skill
             .Select((col) => col.GetComponent<EntityController>());
 
         var myControllerFaction = EntityController.GetUnitFaction();
-        bool otherIsMovingRight = false;
+        bool isLeft = false;
 
         foreach (var entity in entitiesInRange)
         {
@@ -65,9 +65,9 @@ public class MultipleShockwaves : Skill
                 foreach (ForceOverTime force in _enemyKnockback)
                 {
                     // True when the target stands left of the caster.
-                    otherIsMovingRight =
+                    isLeft =
                         (entity.transform.position.x - EntityController.transform.position.x) < 0;
-                    entity.ApplyForce(force, false, otherIsMovingRight, true);
+                    entity.ApplyForce(force, false, isLeft, true);
                 }
                 entity.ReceiveDamage(Damage);
                 _alreadyHitInThisExecution.Add(entity);
