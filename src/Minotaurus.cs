@@ -80,7 +80,7 @@ public class Minotaurus : MonoBehaviour
         _origCollSize = _collider.size;
         _origCollOffset = _collider.offset;
 
-        GameObject a = GameObject.FindGameObjectWithTag("Player");
+        GameObject player = GameObject.FindGameObjectWithTag("Player");
 
         if (!_entityController.IsMovingRight())
         {
@@ -91,7 +91,7 @@ public class Minotaurus : MonoBehaviour
         {
             // Built with the size of this object's own BoxCollider2D, which can differ from
             // _collider if that reference points elsewhere.
-            _aiHelper = new AiHelperFunctions(a, GetComponent<BoxCollider2D>().size);
+            _aiHelper = new AiHelperFunctions(player, GetComponent<BoxCollider2D>().size);
         }
     }
     private void GatherInformation()
