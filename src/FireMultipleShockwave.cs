@@ -100,7 +100,7 @@ public class FireMultipleShockwave : Skill
                 var wave = Instantiate(_shockwavePrefab, _bulletContainer.transform).GetComponent<EarthShockwave>();
                 // The target point extends the caster-to-marker offset once more past the marker;
                 // caster at (0,0) and marker at (2,0) gives start (2,0) and target (4,0).
-                wave.Init(shockwaveForward, shockwaveForward + (shockwaveForward - (Vector3) transform.position), Damage, _enemyKnockback);
+                wave.Init(shockwaveForward, shockwaveForward + (shockwaveForward - transform.position), Damage, _enemyKnockback);
             }
         } else if (message == "playSound")
         {

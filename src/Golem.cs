@@ -617,7 +617,7 @@ public class Golem : MonoBehaviour
             (_lastAttack == Attack.Punch || _lastAttack == Attack.FirePunch);
         if (!_consecutivePunchPossible && lastAttackWasSeamAsThis) return false;
 
-        if (((Vector2)_playerPos - (Vector2)transform.position).magnitude > _shortRangeAttackRange) return false;
+        if ((_playerPos - (Vector2)transform.position).magnitude > _shortRangeAttackRange) return false;
         if (!IsFrontFistReady()) return false;
         
         return true;
@@ -639,7 +639,7 @@ public class Golem : MonoBehaviour
             (_lastAttack == Attack.Claw || _lastAttack == Attack.FireClaw);
         if (!_consecutiveClawPossible && lastAttackWasSeamAsThis) return false;
 
-        if (((Vector2)_playerPos - (Vector2)transform.position).magnitude > _shortRangeAttackRange) return false;
+        if ((_playerPos - (Vector2)transform.position).magnitude > _shortRangeAttackRange) return false;
         if (!IsFrontFistReady()) return false;
         return true;
     }
