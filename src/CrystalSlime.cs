@@ -73,7 +73,7 @@ public class CrystalSlime : MonoBehaviour
                 case SlimeBehaviour.Idle:
                     Move();
                     // Recomputed with a height limit so a player more than 1.5 above cannot
-                    // trigger an attack from Idle. The Attack branch uses the value from line 356,
+                    // trigger an attack from Idle. The Attack branch uses the value set before the switch,
                     // which has no height limit.
                     _playerInAttackRange = _aiHelper.GetPositionToPlayer(transform.position).magnitude < _attackRange && _player.transform.position.y < transform.position.y + 1.5f;
                     // Being hit lets it attack even when facing away from the player.
