@@ -51,29 +51,29 @@ public class Punch : Skill
             .ForEach(o => { o.TriggerAction(); });
         
         UnitFaction originFaction = EntityController.GetUnitFaction();
-        IEnumerable<EntityController> runners = colliders
+        IEnumerable<EntityController> targets = colliders
             .Where(c => c.GetComponent<EntityController>() != null)
             .Select(col => col.GetComponent<EntityController>());
         
          bool isLeft = false;
         
-        foreach (EntityController runner in runners)
+        foreach (EntityController target in targets)
         {
             // Same-faction entities are skipped, so the attacker never hits itself or its allies.
-            if (originFaction != runner.GetUnitFaction() && !_alreadyHitInThisExecution.Contains(runner))
+            if (originFaction != target.GetUnitFaction() && !_alreadyHitInThisExecution.Contains(target))
             {
                 foreach (ForceOverTime forceOverTime in _enemyKnockback)
                 {
                     // Knockback direction follows the target's side relative to the attacker, not
                     // the attacker's facing; a target left of the attacker gets isLeft true.
-                    isLeft = runner.transform.position.x - EntityController.transform.position.x < 0;
-                    runner.ApplyForce(forceOverTime, false, isLeft);
+                    isLeft = target.transform.position.x - EntityController.transform.position.x < 0;
+                    target.ApplyForce(forceOverTime, false, isLeft);
                 }
                 
                 // Damage is applied once per target after all knockback forces, however many
                 // forces are listed.
-                runner.ReceiveDamage(Damage);
-                _alreadyHitInThisExecution.Add(runner);
+                target.ReceiveDamage(Damage);
+                _alreadyHitInThisExecution.Add(target);
             }
         }
     }

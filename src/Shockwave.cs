@@ -64,25 +64,25 @@ public class Shockwave : Skill
             Collider.size, 0, new ContactFilter2D { useTriggers = true }, colliders);
 
         UnitFaction originFaction = EntityController.GetUnitFaction();
-        IEnumerable<EntityController> runners = colliders
+        IEnumerable<EntityController> targets = colliders
             .Where(c => c.GetComponent<EntityController>() != null)
             .Select(col => col.GetComponent<EntityController>());
 
         bool isLeft = false;
 
-        foreach (EntityController runner in runners)
+        foreach (EntityController target in targets)
         {
-            if (originFaction != runner.GetUnitFaction() && !_alreadyHitInThisExecution.Contains(runner))
+            if (originFaction != target.GetUnitFaction() && !_alreadyHitInThisExecution.Contains(target))
             {
                 foreach (ForceOverTime forceOverTime in _enemyKnockback)
                 {
                     // Knockback pushes away from the attacker based on relative x position.
-                    isLeft = runner.transform.position.x - EntityController.transform.position.x < 0;
-                    runner.ApplyForce(forceOverTime, false, isLeft);
+                    isLeft = target.transform.position.x - EntityController.transform.position.x < 0;
+                    target.ApplyForce(forceOverTime, false, isLeft);
                 }
 
-                runner.ReceiveDamage(Damage);
-                _alreadyHitInThisExecution.Add(runner);
+                target.ReceiveDamage(Damage);
+                _alreadyHitInThisExecution.Add(target);
             }
         }
     }
