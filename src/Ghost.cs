@@ -123,11 +123,11 @@ public class Ghost : MonoBehaviour {
             float offset = (float)rng.NextDouble() / 2.0f;
             _moveAwayTimeStamp = Time.time + _moveAwayWhenHitTime + offset;
 
-            var directionpVector = (Vector3) _aiHelper.GetPositionToPlayer(transform.position);
+            var directionToPlayer = (Vector3) _aiHelper.GetPositionToPlayer(transform.position);
             // The escape direction points away from the player, turned by up to 22.5 degrees either way.
             Quaternion jitter = Quaternion.AngleAxis(((float)rng.NextDouble() - 0.5f) * 45.0f, Vector3.forward);
 
-            _moveAwayVector = jitter * (-directionpVector.normalized);
+            _moveAwayVector = jitter * (-directionToPlayer.normalized);
         }
         
     }
