@@ -241,9 +241,6 @@ public class Wolf : MonoBehaviour
 			}
 		}
 
-		Vector2 entityToPlayer = _aiHelper.GetPositionToPlayer(transform.position);
-		float distance = entityToPlayer.magnitude;
-
 		return false;
 	}
 
