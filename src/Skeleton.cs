@@ -76,7 +76,7 @@ public class Skeleton : MonoBehaviour
         {
             // Any change in health since the previous grounded frame counts as a hit, which lets
             // the skeleton attack a player behind it.
-            bool _hasBeenHit = _lastHealth == _entityController.Stats.Health ? false : true;
+            bool hasBeenHit = _lastHealth == _entityController.Stats.Health ? false : true;
             _lastHealth = _entityController.Stats.Health;
 
             switch (_currentBehaviour)
@@ -86,7 +86,7 @@ public class Skeleton : MonoBehaviour
                     // Range is a distance check plus a height cap, so a player standing more than
                     // 1.5 units above the skeleton is never attacked.
                     _playerInAttackRange = _aiHelper.GetPositionToPlayer(transform.position).magnitude < _attackRange && _player.transform.position.y < transform.position.y + 1.5f;
-                    if (_playerInAttackRange && (_aiHelper.IsLookingInPlayerDirection(_moveRight, transform.position) || _hasBeenHit))
+                    if (_playerInAttackRange && (_aiHelper.IsLookingInPlayerDirection(_moveRight, transform.position) || hasBeenHit))
                     {
                         _currentBehaviour = SkeletonBehaviour.Attack;
                         // Stops the patrol step from Idle() this frame so the skeleton stands
@@ -97,14 +97,14 @@ public class Skeleton : MonoBehaviour
                     break;
                 case SkeletonBehaviour.Attack:
                     _playerInAttackRange = _aiHelper.GetPositionToPlayer(transform.position).magnitude < _attackRange && _player.transform.position.y < transform.position.y + 1.5f;
-                    bool _canSeePlayer = _aiHelper.IsLookingInPlayerDirection(_moveRight, transform.position);
+                    bool isLookingTowardsPlayer = _aiHelper.IsLookingInPlayerDirection(_moveRight, transform.position);
 
                     if (!_playerInAttackRange)
                     {
                         _currentBehaviour = SkeletonBehaviour.Idle;
                         return;
                     }
-                    else if (!_canSeePlayer && _entityController.GetCurrentState() != StateType.Attack)
+                    else if (!isLookingTowardsPlayer && _entityController.GetCurrentState() != StateType.Attack)
                     {
                         _moveRight = !_moveRight;
                         _entityController.Move(_moveRight ? 0.01f : -0.01f);
@@ -134,10 +134,10 @@ public class Skeleton : MonoBehaviour
     /// </summary>
     private void Idle()
     {
-        bool _wallDetected = _aiHelper.CheckForWall(_moveRight, transform.position) < _rayHorizontalLength;
-        bool _abysmDetected = _aiHelper.CheckForAbysm(_moveRight, transform.position) > _rayVerticalLength;
+        bool wallDetected = _aiHelper.CheckForWall(_moveRight, transform.position) < _rayHorizontalLength;
+        bool abysmDetected = _aiHelper.CheckForAbysm(_moveRight, transform.position) > _rayVerticalLength;
         
-        if (_wallDetected || _abysmDetected)
+        if (wallDetected || abysmDetected)
         {
             _moveRight = !_moveRight;
         }
