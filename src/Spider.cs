@@ -112,14 +112,14 @@ public class Spider : MonoBehaviour
 
             case SpiderBehaviour.Attack:
 
-                Vector3 _origin = transform.position;
-                Vector3 _target = transform.position + new Vector3(0f, _collider.size.y, 0f);
+                Vector3 footPosition = transform.position;
+                Vector3 headPosition = transform.position + new Vector3(0f, _collider.size.y, 0f);
 
-                bool _playerInSight = _aiHelper.IsPlayerInSight(_perceptionRange, _origin, _target);
+                bool playerInSight = _aiHelper.IsPlayerInSight(_perceptionRange, footPosition, headPosition);
 
                 // Spitting is re-queued every frame only while no skill is running; losing range
                 // or sight drops back to Idle.
-                if (IsPlayerInRange() && !(_entityController.GetCurrentState() == StateType.Skill) && _playerInSight)
+                if (IsPlayerInRange() && !(_entityController.GetCurrentState() == StateType.Skill) && playerInSight)
                 {
                     _entityController.Attack<SpitAttack>();
                 }
@@ -147,8 +147,8 @@ public class Spider : MonoBehaviour
                     _initCommand = false;
                     _currentBehaviour = SpiderBehaviour.Idle;
 
-                    float _randomWaitTime = ((float)rng.NextDouble()) / 4f;
-                    _waitUntilMoveDownTimeStamp = Time.time + _waitUntilMoveDown + _randomWaitTime;
+                    float randomWaitTime = ((float)rng.NextDouble()) / 4f;
+                    _waitUntilMoveDownTimeStamp = Time.time + _waitUntilMoveDown + randomWaitTime;
 
                 }
                 break;
@@ -175,9 +175,9 @@ public class Spider : MonoBehaviour
         if (Time.time < _waitUntilMoveDownTimeStamp && wait)
             return;
 
-        bool _collisionDetected = _aiHelper.CheckForTerrain(transform.position, Vector2.down * _rayVertical, out RaycastHit2D _, true);
+        bool collisionDetected = _aiHelper.CheckForTerrain(transform.position, Vector2.down * _rayVertical, out RaycastHit2D _, true);
 
-        if (!_collisionDetected && transform.position.y > distance)
+        if (!collisionDetected && transform.position.y > distance)
         {
             _entityController.Fly(Vector2.down, _moveDownSpeed);
         }
@@ -189,8 +189,8 @@ public class Spider : MonoBehaviour
             _initCommand = false;
 
             // Adds 0 to 0.25 s of jitter to the wait before the next climb.
-            float _randomWaitTime = ((float)rng.NextDouble()) / 4f;
-            _waitUntilMoveUpTimeStamp = Time.time + _waitUntilMoveUp + _randomWaitTime;
+            float randomWaitTime = ((float)rng.NextDouble()) / 4f;
+            _waitUntilMoveUpTimeStamp = Time.time + _waitUntilMoveUp + randomWaitTime;
         }
     }
 
@@ -214,8 +214,8 @@ public class Spider : MonoBehaviour
 
             _initCommand = false;
 
-            float _randomWaitTime = ((float)rng.NextDouble()) / 4f;
-            _waitUntilMoveDownTimeStamp = Time.time + _waitUntilMoveDown + _randomWaitTime;
+            float randomWaitTime = ((float)rng.NextDouble()) / 4f;
+            _waitUntilMoveDownTimeStamp = Time.time + _waitUntilMoveDown + randomWaitTime;
         }
     }
 
@@ -256,23 +256,23 @@ public class Spider : MonoBehaviour
     /// </summary>
     private bool IsPlayerInRange()
     {
-        Quaternion _positiv = Quaternion.AngleAxis(_detectionAngle, Vector3.forward);
-        Quaternion _negativ = Quaternion.AngleAxis(-_detectionAngle, Vector3.forward);
+        Quaternion positive = Quaternion.AngleAxis(_detectionAngle, Vector3.forward);
+        Quaternion negative = Quaternion.AngleAxis(-_detectionAngle, Vector3.forward);
 
-        Debug.DrawRay(transform.position, _positiv * Vector3.down * _attackRange, Color.red);
-        Debug.DrawRay(transform.position, _negativ * Vector3.down * _attackRange, Color.red);
+        Debug.DrawRay(transform.position, positive * Vector3.down * _attackRange, Color.red);
+        Debug.DrawRay(transform.position, negative * Vector3.down * _attackRange, Color.red);
 
         // Rotating down by plus or minus the detection angle gives the cone edges; with range 10
         // and angle 20, the edges lie about 3.4 units to each side and 9.4 below.
-        Vector3 _leftBorder = transform.position + _negativ * Vector3.down * _attackRange;
-        Vector3 _rightBorder = transform.position + _positiv * Vector3.down * _attackRange;
+        Vector3 leftBorder = transform.position + negative * Vector3.down * _attackRange;
+        Vector3 rightBorder = transform.position + positive * Vector3.down * _attackRange;
 
-        Debug.DrawLine(_leftBorder, _rightBorder, Color.black);
+        Debug.DrawLine(leftBorder, rightBorder, Color.black);
 
-        bool _playerInHorizontalRange = _player.transform.position.x > _leftBorder.x && _player.transform.position.x < _rightBorder.x;
-        bool _playerInVertialRange = (_player.transform.position.y) - 1.5f >= _leftBorder.y && _player.transform.position.y < transform.position.y - 2;
+        bool playerInHorizontalRange = _player.transform.position.x > leftBorder.x && _player.transform.position.x < rightBorder.x;
+        bool playerInVerticalRange = (_player.transform.position.y) - 1.5f >= leftBorder.y && _player.transform.position.y < transform.position.y - 2;
 
-        return _playerInHorizontalRange && _playerInVertialRange;
+        return playerInHorizontalRange && playerInVerticalRange;
     }
 
     #endregion
