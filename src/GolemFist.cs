@@ -89,9 +89,9 @@ public class GolemFist : MonoBehaviour
             // Guard so the particles start only once and are not restarted every frame.
             if (!_deathAnimPlayed)
             {
-                foreach (var _deathParticle in _deathParticles)
+                foreach (var deathParticle in _deathParticles)
                 {
-                    _deathParticle.Play();
+                    deathParticle.Play();
                 }
                 _deathAnimPlayed = true;
             }
