@@ -168,10 +168,10 @@ public class FlederRatz : MonoBehaviour
         {
             float currentScanHeight = i * lineDist;
             Vector2 rayOrigin = new Vector2(transform.position.x + (_moveRight ? +avgTerrainDetected : -avgTerrainDetected), transform.position.y + (verticalStartPos + currentScanHeight));
-            Vector2 entityToPlayer = entityPosition - rayOrigin;
+            Vector2 rayOriginToEntity = entityPosition - rayOrigin;
 
 
-            if (!_aiHelper.CheckForTerrain(rayOrigin, entityToPlayer, out RaycastHit2D hit))
+            if (!_aiHelper.CheckForTerrain(rayOrigin, rayOriginToEntity, out RaycastHit2D hit))
             {
                 Vector2 dir = _moveRight ? Vector2.right * 10f : Vector2.left * 10f;
                 if (_aiHelper.CheckForTerrain(rayOrigin, dir, out hit))
