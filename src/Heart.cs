@@ -111,14 +111,14 @@ public class Heart : MonoBehaviour
         if (_animationFinished == false)
         {
             // smooth move animation
-            float timePassed = (Time.time - _startTime) * _speed;
+            float distCovered = (Time.time - _startTime) * _speed;
             // Lerp fraction grows with elapsed time: with speed 1 and journey length about 2.24
             // (from 2 by 1), the end point is reached after about 2.24 seconds. A zero-length
             // journey divides by zero.
-            float distCovered = timePassed / _journeyLength;
+            float fractionOfJourney = distCovered / _journeyLength;
 
             // Set our position as a fraction of the distance between the markers.
-            transform.position = Vector2.Lerp(_startPos, _endPos, distCovered);
+            transform.position = Vector2.Lerp(_startPos, _endPos, fractionOfJourney);
 
             // Lerp clamps at the end point, so this threshold is always eventually met.
             if (Vector2.Distance(transform.position, _endPos) < 0.1f)
