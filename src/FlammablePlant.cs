@@ -66,8 +66,8 @@ public class FlammablePlant : MonoBehaviour, IFlammable
                     gameObject.SetActive(false);
             }
 
+            float brightness = 1f;
             float alpha = 1f;
-            float color = 1f;
             // at what point in time 0 to 1 the object is destroyed in relation to destroyWhenTimeStamp and timeTillDestroyed
             float currentStep = 1 - ((_destroyWhenTimeStamp - Time.time) / _timeTillDestroyed);
             // relative fade out from 0 to 1 as player witnesses plant burn
@@ -105,18 +105,18 @@ public class FlammablePlant : MonoBehaviour, IFlammable
 
             if (currentStep < 0.6f)
             {
-                alpha = 1.0f - (fadeOutProgress * 0.95f); // dim appearance
+                brightness = 1.0f - (fadeOutProgress * 0.95f); // dim appearance
             }
             else
             {
-                alpha = 0.05f;
-                // Fourth color channel: 1 while fadeOutProgress is up to 0.5, then falling
+                brightness = 0.05f;
+                // Alpha: 1 while fadeOutProgress is up to 0.5, then falling
                 // linearly to 0 at 1.
-                color = Mathf.Max(0, (1 - fadeOutProgress - 0.5f) * 2f);
+                alpha = Mathf.Max(0, (1 - fadeOutProgress - 0.5f) * 2f);
             }
 
             // The dim value goes into RGB and the fade value into alpha.
-            var completeColor = new Color(alpha, alpha, alpha, color);
+            var completeColor = new Color(brightness, brightness, brightness, alpha);
 
             foreach (var sprite in _spriteRendererOfPlants)
             {
