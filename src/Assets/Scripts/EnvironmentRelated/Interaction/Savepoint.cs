@@ -70,11 +70,11 @@ namespace Assets.Scripts.EnvironmentRelated.Interaction
             _messageAnim.SetTrigger("FadeInOutTrigger");
 
             // Requires an object tagged Player that carries both EntityController and EntityStats.
-            var entityController = GameObject.FindGameObjectWithTag("Player");
+            var player = GameObject.FindGameObjectWithTag("Player");
         
             //Heal the entity
-            entityController.GetComponent<EntityController>().ReceiveHp(9999);
-            entityController.GetComponent<EntityController>().ClearFlux();
+            player.GetComponent<EntityController>().ReceiveHp(9999);
+            player.GetComponent<EntityController>().ClearFlux();
 
             RuntimeManager.PlayOneShotAttached(_savePointSound, gameObject);
 
@@ -82,7 +82,7 @@ namespace Assets.Scripts.EnvironmentRelated.Interaction
             var serializer = Serializer.Instance;
             // Stats and room are staged first, and Serialize then writes them together. This keeps
             // the order, so the save holds this room and these stats.
-            serializer.SavePlayerStats(entityController.GetComponent<EntityStats>());
+            serializer.SavePlayerStats(player.GetComponent<EntityStats>());
             serializer.UpdatePlayerRoomId(RoomId);
             serializer.Serialize();
         }
