@@ -62,11 +62,11 @@ public class AudioManager : MonoBehaviour
     /// <summary>
     /// This is the tag SetMusicTag last started, and None after StopCurrentMusic.
     /// </summary>
-    public MusicTag CurrentSoundType
+    public MusicTag CurrentMusicTag
     {
         get
         {
-            return _currentSoundType;
+            return _currentMusicTag;
         }
     }
 
@@ -82,7 +82,7 @@ public class AudioManager : MonoBehaviour
     private FMOD.Studio.Bus _masterBus;
     private FMOD.Studio.Bus _musicBus;
     private FMOD.Studio.Bus _sfxBus;
-    private MusicTag _currentSoundType;
+    private MusicTag _currentMusicTag;
 
     private void Awake()
     {
@@ -155,7 +155,7 @@ public class AudioManager : MonoBehaviour
     /// </summary>
     public void StopCurrentMusic()
     {
-        switch (_currentSoundType)
+        switch (_currentMusicTag)
         {
             case MusicTag.None:
                 _desertMusic.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
@@ -202,13 +202,13 @@ public class AudioManager : MonoBehaviour
                 break;
         }
 
-        _currentSoundType = MusicTag.None;
+        _currentMusicTag = MusicTag.None;
     }
 
     public void SetMusicTag(MusicTag musicTag)
     {
         // Setting the tag that is already playing does nothing, so the track is not restarted.
-        if (_currentSoundType == musicTag)
+        if (_currentMusicTag == musicTag)
         {
             return;
         }
@@ -216,7 +216,7 @@ public class AudioManager : MonoBehaviour
         // The old track must be stopped before the tag is replaced, because StopCurrentMusic picks
         // what to stop by the current tag.
         StopCurrentMusic();
-        _currentSoundType = musicTag;
+        _currentMusicTag = musicTag;
 
         switch (musicTag)
         {

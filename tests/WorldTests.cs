@@ -581,7 +581,7 @@ public class WorldTests : EngineTest
         Assert.True(World.Playing("event:/Music/Wind"));
         Assert.True(World.Playing("event:/Music/Fire"));
         audio.StartMusic(MusicTag.Torch, false);
-        Assert.Equal(MusicTag.Atmo, audio.CurrentSoundType);
+        Assert.Equal(MusicTag.Atmo, audio.CurrentMusicTag);
 
         audio.SetMusicTag(MusicTag.Boss);
         Assert.False(World.Playing("event:/Music/Wind"));
@@ -592,7 +592,7 @@ public class WorldTests : EngineTest
         audio.StopCurrentMusic();
         Assert.False(World.Playing("event:/Music/Boss"));
         Assert.True(World.Playing("event:/Music/Torch"));
-        Assert.Equal(MusicTag.None, audio.CurrentSoundType);
+        Assert.Equal(MusicTag.None, audio.CurrentMusicTag);
         audio.StopCurrentMusic();
         Assert.False(World.Playing("event:/Music/Torch"));
 
