@@ -54,10 +54,10 @@ public class Entrance : MonoBehaviour
             // position or the entrance push.
             _physics.enabled = false;
 
-            Vector2 levelloaderPosition = _applyExitOffset ? _levelLoader.GetEntryOffset() : Vector2.zero;
+            Vector2 entryOffset = _applyExitOffset ? _levelLoader.GetEntryOffset() : Vector2.zero;
             Vector2 entrancePosition = new Vector2(_entrancePositionMarker.position.x, _entrancePositionMarker.position.y);
 
-            Vector2 playerPosition = entrancePosition + levelloaderPosition;
+            Vector2 playerPosition = entrancePosition + entryOffset;
 
             _player.transform.position = new Vector3(playerPosition.x, playerPosition.y);
 
