@@ -60,9 +60,9 @@ public class ScreenBlending : MonoBehaviour
 
     public delegate void BlackscreenCallback();
 
-    private BlackscreenCallback _currentCallback;
-    private BlackscreenCallback _currentSecondCallback;
-    private BlackscreenCallback _currentThirdCallback;
+    private BlackscreenCallback _fullAlphaCallback;
+    private BlackscreenCallback _halfVisibleAgainCallback;
+    private BlackscreenCallback _fullVisibleAgainCallback;
 
     void Start()
     {
@@ -80,10 +80,10 @@ public class ScreenBlending : MonoBehaviour
             case FadingState.Visible:
                 // Fires once when the overlay reaches full alpha, then is cleared so later frames
                 // skip it.
-                if (_currentCallback != null)
+                if (_fullAlphaCallback != null)
                 {
-                    _currentCallback();
-                    _currentCallback = null;
+                    _fullAlphaCallback();
+                    _fullAlphaCallback = null;
                 }
 
                 // Under WaitForInstructionsFadeBack the overlay stays opaque until the state is
@@ -100,10 +100,10 @@ public class ScreenBlending : MonoBehaviour
                 if (dt > _fadingTime)
                 {
                     // A frame that steps past the end still calls what the fade has not called yet.
-                    _currentSecondCallback?.Invoke();
-                    _currentSecondCallback = null;
-                    _currentThirdCallback?.Invoke();
-                    _currentThirdCallback = null;
+                    _halfVisibleAgainCallback?.Invoke();
+                    _halfVisibleAgainCallback = null;
+                    _fullVisibleAgainCallback?.Invoke();
+                    _fullVisibleAgainCallback = null;
                     _activeState = FadingState.Invisible;
                     _lastStateChangeTime = Time.time;
                     _visibility = 0.0f;
@@ -114,16 +114,16 @@ public class ScreenBlending : MonoBehaviour
                     float f = dt / _fadingTime;
 
                     // call custom callback on halftime
-                    if (_currentSecondCallback != null && f > 0.5f)
+                    if (_halfVisibleAgainCallback != null && f > 0.5f)
                     {
-                        _currentSecondCallback();
-                        _currentSecondCallback = null;
+                        _halfVisibleAgainCallback();
+                        _halfVisibleAgainCallback = null;
                     }
 
-                    if (_currentThirdCallback != null && f > 0.99f)
+                    if (_fullVisibleAgainCallback != null && f > 0.99f)
                     {
-                        _currentThirdCallback();
-                        _currentThirdCallback = null;
+                        _fullVisibleAgainCallback();
+                        _fullVisibleAgainCallback = null;
                     }
 
                     // Example: f = 0.8 gives 1 - 0.512 = 0.488 alpha.
@@ -166,9 +166,9 @@ public class ScreenBlending : MonoBehaviour
     {
         _activeState = FadingState.FadeIn;
         _lastStateChangeTime = Time.time;
-        _currentCallback = fullAlpha;
-        _currentSecondCallback = halfVisibleAgain;
-        _currentThirdCallback = fullVisibleAgain;
+        _fullAlphaCallback = fullAlpha;
+        _halfVisibleAgainCallback = halfVisibleAgain;
+        _fullVisibleAgainCallback = fullVisibleAgain;
     }
 
     public void SetFadingPolicy(FadingPolicy policy)
