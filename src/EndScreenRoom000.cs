@@ -79,7 +79,7 @@ public class EndScreenRoom000 : MonoBehaviour
     
     private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
     {
-        var gm = GameManager.Instance;
+        _ = GameManager.Instance;
         SceneManager.sceneLoaded -= OnSceneLoaded;
     }
 
