@@ -23,7 +23,7 @@ public class Dialog : MonoBehaviour, ITriggerable
     private bool _dropHeart;
     // set the dialog number to drop a heart after
     [SerializeField]
-    private int _DialogIndexWhenDropHeart;
+    private int _dialogIndexWhenDropHeart;
 
     private bool _hasAlreadyBeenTriggered = false;
 
@@ -74,7 +74,7 @@ public class Dialog : MonoBehaviour, ITriggerable
         _hasAlreadyBeenTriggered = true;
 
         //check if we need to spawn a drop on the dialog end
-        if (!_alreadySpawned && _DialogIndexWhenDropHeart == _currentIndex)
+        if (!_alreadySpawned && _dialogIndexWhenDropHeart == _currentIndex)
         {
             _alreadySpawned = true;
             _spawn = true;
