@@ -44,7 +44,7 @@ public class Dialog : MonoBehaviour, ITriggerable
 
     // determine the position of the drop(heart)
     [SerializeField]
-    Transform transform;
+    Transform _dropPoint;
     // Start is called before the first frame update
     void Start()
     {
@@ -140,9 +140,7 @@ public class Dialog : MonoBehaviour, ITriggerable
         {
             _dialogStarted = false;
             _spawn = false;
-            // Uses the serialized Transform field for the drop position, which hides the
-            // component's own transform.
-            EventManager.Instance.SpawnDrop(transform.position, 1, _dropAmount, Drop.Heart);
+            EventManager.Instance.SpawnDrop(_dropPoint.position, 1, _dropAmount, Drop.Heart);
         }
 
     }

@@ -72,7 +72,7 @@ public static class Dialogs
     public static GameObject Npc(string name, float x, MissionType missionType, string missionId)
     {
         GameObject npc = Entity(name, Npcs, x, UnitFaction.Player);
-        Scenes.Add<Dialog>(npc, ("_missionType", missionType), ("_missionId", missionId), ("transform", npc.transform));
+        Scenes.Add<Dialog>(npc, ("_missionType", missionType), ("_missionId", missionId), ("_dropPoint", npc.transform));
         Interaction(npc, npc);
         return npc;
     }
