@@ -61,23 +61,23 @@ public class EventManager : MonoBehaviour
 
     public void RegisterMoveCommand(float distance, float moveValue, GameObject entity)
     {
-        ScriptedPlayerControl _entityControl = entity.GetComponent<ScriptedPlayerControl>();
+        ScriptedPlayerControl entityControl = entity.GetComponent<ScriptedPlayerControl>();
         MoveCommand moveCmd = new MoveCommand(distance, moveValue, entity);
-        _entityControl.RegisterCommand(moveCmd);
+        entityControl.RegisterCommand(moveCmd);
     }
 
     public void RegisterDialogCommand(string missionId, MissionType missionType, GameObject entity)
     {
-        ScriptedPlayerControl _entityControl = entity.GetComponent<ScriptedPlayerControl>();
+        ScriptedPlayerControl entityControl = entity.GetComponent<ScriptedPlayerControl>();
         DialogCommand dialogCmd = new DialogCommand(missionId, missionType, entity);
-        _entityControl.RegisterCommand(dialogCmd);
+        entityControl.RegisterCommand(dialogCmd);
     }
 
     public void RegisterDialogCommandWithContainer(DialogContainer dialogContainer, GameObject entity)
     {
-        ScriptedPlayerControl _entityControl = entity.GetComponent<ScriptedPlayerControl>();
+        ScriptedPlayerControl entityControl = entity.GetComponent<ScriptedPlayerControl>();
         DialogCommand dialogCmd = new DialogCommand(dialogContainer, entity);
-        _entityControl.RegisterCommand(dialogCmd);
+        entityControl.RegisterCommand(dialogCmd);
     }
 
     public void RegisterCameraPointCommand(float moveValue, float speed, CamPointDirection direction, float duration, GameObject entity)
@@ -100,10 +100,10 @@ public class EventManager : MonoBehaviour
             return;
         }
 
-        ScriptedPlayerControl _entityControl = entity.GetComponent<ScriptedPlayerControl>();
+        ScriptedPlayerControl entityControl = entity.GetComponent<ScriptedPlayerControl>();
         // The constructor takes speed before moveValue, the reverse of this method's parameters.
         CameraPointCommand camPointCmd = new CameraPointCommand(speed,moveValue, direction, duration, camPoint, entity);
-        _entityControl.RegisterCommand(camPointCmd);
+        entityControl.RegisterCommand(camPointCmd);
 
     }
 
@@ -125,16 +125,16 @@ public class EventManager : MonoBehaviour
             return;
         }
 
-        ScriptedPlayerControl _entityControl = entity.GetComponent<ScriptedPlayerControl>();
+        ScriptedPlayerControl entityControl = entity.GetComponent<ScriptedPlayerControl>();
         AdvancedCamPointCommand camPointCmd = new AdvancedCamPointCommand(speed, target, duration, camPoint, entity, moveBack);
-        _entityControl.RegisterCommand(camPointCmd);
+        entityControl.RegisterCommand(camPointCmd);
 
     }
 
     public void RegisterCustomDialogCommand(DialogContainer dialogContainer, GameObject entity)
     {
-        ScriptedPlayerControl _entityControl = entity.GetComponent<ScriptedPlayerControl>();
+        ScriptedPlayerControl entityControl = entity.GetComponent<ScriptedPlayerControl>();
         CustomDialogCommand dialogCmd = new CustomDialogCommand(dialogContainer, entity);
-        _entityControl.RegisterCommand(dialogCmd);
+        entityControl.RegisterCommand(dialogCmd);
     }
 }
