@@ -100,7 +100,6 @@ public class PauseManager : MonoBehaviour
 
     public void PauseEnemies(bool pauseAnimation = true)
     {
-        UtilityManager.Instance.GetAllEnemies();
         UtilityManager.Instance.GetAllEnemies().ForEach(delegate (GameObject e)
         {
             PauseEntity(e, pauseAnimation);
