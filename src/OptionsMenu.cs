@@ -479,8 +479,7 @@ public class OptionsMenu : MonoBehaviour
 
     private void SaveCurrentResoulution()
     {
-        var currentHeight = _resolutions[_currentResolutionIndex].height;
-        Screen.SetResolution(_resolutions[_currentResolutionIndex].width, currentHeight, IsFullScreen());
+        Screen.SetResolution(_resolutions[_currentResolutionIndex].width, _resolutions[_currentResolutionIndex].height, IsFullScreen());
     }
 
     private void SetButtonTextColor()
