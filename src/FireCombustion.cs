@@ -55,7 +55,7 @@ public class FireCombustion : Skill
         var ownFaction = EntityController.GetUnitFaction();
         var entityControllers = outList.Where(c => c.GetComponent<EntityController>() != null).Select(col => col.GetComponent<EntityController>());
 
-        bool right = false;
+        bool targetIsLeft = false;
 
         foreach (var entityController in entityControllers)
         {
@@ -69,9 +69,9 @@ public class FireCombustion : Skill
                     foreach (var forceOverTime in _enemyKnockback)
                     {
                         // true when the target stands left of the attacker.
-                        right = entityController.transform.position.x - EntityController.transform.position.x < 0;
+                        targetIsLeft = entityController.transform.position.x - EntityController.transform.position.x < 0;
 
-                        entityController.ApplyForce(forceOverTime, false, right, true, false);
+                        entityController.ApplyForce(forceOverTime, false, targetIsLeft, true, false);
                     }
 
                     entityController.ReceiveDamage(Damage);
