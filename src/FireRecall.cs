@@ -75,13 +75,13 @@ public class FireRecall : Skill
             {
                 var entityPos = EntityController.transform.position;
                 var direction = _spawnedFireClone.transform.position - entityPos;
-                var colliderStart = EntityController.transform.position;
+                var lowerRayStart = EntityController.transform.position;
                 
-                var circlecollider = new Vector3(entityPos.x, entityPos.y + _collider.size.y / 2, entityPos.z);
-                var middleRayStart = new Vector3(entityPos.x, entityPos.y + _collider.size.y, entityPos.z);
-                Debug.DrawRay(colliderStart, direction, Color.red);
-                Debug.DrawRay(circlecollider, direction, Color.red);
+                var middleRayStart = new Vector3(entityPos.x, entityPos.y + _collider.size.y / 2, entityPos.z);
+                var upperRayStart = new Vector3(entityPos.x, entityPos.y + _collider.size.y, entityPos.z);
+                Debug.DrawRay(lowerRayStart, direction, Color.red);
                 Debug.DrawRay(middleRayStart, direction, Color.red);
+                Debug.DrawRay(upperRayStart, direction, Color.red);
             }
     }
 
@@ -243,36 +243,36 @@ public class FireRecall : Skill
         var previousPosition = EntityController.transform.position;
         var direction = newPosition - previousPosition;
         
-        var colliderStart = EntityController.transform.position;
-        var circlecollider = new Vector3(previousPosition.x, previousPosition.y + _collider.size.y / 2, previousPosition.z);
-        var middleRayStart = new Vector3(previousPosition.x, previousPosition.y + _collider.size.y, previousPosition.z);
+        var lowerRayStart = EntityController.transform.position;
+        var middleRayStart = new Vector3(previousPosition.x, previousPosition.y + _collider.size.y / 2, previousPosition.z);
+        var upperRayStart = new Vector3(previousPosition.x, previousPosition.y + _collider.size.y, previousPosition.z);
         
         // Three rays are cast along the path, from the feet, mid-height and top of the owner's
         // box, so entities of different heights are hit.
-        var middleCast =
-            Physics2D.RaycastAll(colliderStart, direction.normalized,
+        var onLower =
+            Physics2D.RaycastAll(lowerRayStart, direction.normalized,
                 direction.magnitude, LayerMask.GetMask("Entity"));
-        var onCollider =
-            Physics2D.RaycastAll(circlecollider, direction.normalized,
-                direction.magnitude, LayerMask.GetMask("Entity"));
-        var onUpper =
+        var onMiddle =
             Physics2D.RaycastAll(middleRayStart, direction.normalized,
                 direction.magnitude, LayerMask.GetMask("Entity"));
+        var onUpper =
+            Physics2D.RaycastAll(upperRayStart, direction.normalized,
+                direction.magnitude, LayerMask.GetMask("Entity"));
 
-        var entitiesInBetweenMiddle = middleCast.Select((c) => c.collider.GetComponent<EntityController>());
-        var entitiesInBetweenCollider = onCollider.Select(c => c.collider.GetComponent<EntityController>());
+        var entitiesInBetweenLower = onLower.Select((c) => c.collider.GetComponent<EntityController>());
+        var entitiesInBetweenMiddle = onMiddle.Select(c => c.collider.GetComponent<EntityController>());
         var entitiesInBetweenUpper = onUpper.Select(c => c.collider.GetComponent<EntityController>());
 
         List<EntityController> entities = new List<EntityController>();
         
-        foreach (var entity in entitiesInBetweenMiddle)
+        foreach (var entity in entitiesInBetweenLower)
         {
             if (entity != EntityController)
             {
                 entities.Add(entity);
             }
         }
-        foreach (var entity in entitiesInBetweenCollider)
+        foreach (var entity in entitiesInBetweenMiddle)
         {
             // The list holds each entity once, so one crossed by several rays is damaged only
             // once.
