@@ -97,13 +97,13 @@ public class FireRecall : Skill
         return !EntityController.HasFluxOverflow;
     }
 
-    private void DestroyClone(bool viaButtonPressed = true)
+    private void DestroyClone(bool playDestroyAnimation = true)
     {
         if (_spawnedFireClone != null)
         {
-            if (viaButtonPressed)
+            if (playDestroyAnimation)
             {
-                // The button path plays the destroy animation and does not call Destroy here; the
+                // The despawn and reset paths play the destroy animation and do not call Destroy here; the
                 // teleport path destroys the clone at once.
                 _spawnedFireClone.GetComponent<Animator>().Play("CloneDestroy");
             }
