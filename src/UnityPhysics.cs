@@ -28,7 +28,7 @@ public class UnityPhysics : MonoBehaviour
     [SerializeField] private float _maxMovementVelocity = 5f;
     [SerializeField] private float _maxAbsoluteVelocity = 10f;
     [SerializeField] private float _baseAcceleration = 58f;
-    [SerializeField] private float _AdditionalAccceleration = 80f;
+    [SerializeField] private float _additionalAcceleration = 80f;
     private float _currentAcceleration = 0;
     /// <summary>
     /// Damping values are fractions lost per tenth of a second: at .5 the speed halves every 0.1 s
@@ -558,11 +558,11 @@ public class UnityPhysics : MonoBehaviour
             // Moving toward the higher side gets the larger acceleration for climbing.
             if (_rigidBody.velocity.x > 0 && hitterPointIsHigherRight)
             {
-                _currentAcceleration = _AdditionalAccceleration;
+                _currentAcceleration = _additionalAcceleration;
             }
             else if (_rigidBody.velocity.x < 0 && !hitterPointIsHigherRight)
             {
-                _currentAcceleration = _AdditionalAccceleration;
+                _currentAcceleration = _additionalAcceleration;
             }
             else
             {
