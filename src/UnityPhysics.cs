@@ -127,8 +127,8 @@ public class UnityPhysics : MonoBehaviour
     private void FlyingMovement()
     { 
         bool disableMovement;
-        float minX;
-        Vector2 forces = HandleForces(out disableMovement, out minX);
+        float minPercent;
+        Vector2 forces = HandleForces(out disableMovement, out minPercent);
 
         float invertedMovementImpairmentPercent = 1;
         // While an input-blocking force runs, input is ignored until its progress passes 0.2, then
@@ -136,8 +136,8 @@ public class UnityPhysics : MonoBehaviour
         if (disableMovement)
         {
             invertedMovementImpairmentPercent = 0; //do not execute player input
-            if (minX > .2f) 
-                invertedMovementImpairmentPercent = (minX - .2f) / .8f; //gradually return control
+            if (minPercent > .2f) 
+                invertedMovementImpairmentPercent = (minPercent - .2f) / .8f; //gradually return control
         }
 
         Vector2 flyingVelocity = HandleFlyingMovementVelocity(invertedMovementImpairmentPercent, forces);
@@ -208,25 +208,25 @@ public class UnityPhysics : MonoBehaviour
         }
 
         bool disableMovement;
-        float minX;
-        Vector2 forces = HandleForces(out disableMovement, out minX);
+        float minPercent;
+        Vector2 forces = HandleForces(out disableMovement, out minPercent);
 
         if (disableMovement)
         {
             // Past 70% of the shortest blocking force, full movement, jumping and gravity return;
             // between 20% and 70% they scale up linearly, and below 20% only the forces move the
             // body.
-            if (minX > .7f)
+            if (minPercent > .7f)
             {
                 //normal gravity/jump
                 Executejump();
 
                 forces += new Vector2(HandleMovement(_movementVelocity.x), HandleGravity());
             }
-            else if (minX > .2f)
+            else if (minPercent > .2f)
             {
                 // Maps progress 0.2..0.7 to 0..1: progress 0.45 gives (0.45 - 0.2) / 0.5 = 0.5.
-                var movementPercent = (minX - .2f) / .5f;
+                var movementPercent = (minPercent - .2f) / .5f;
                 //gradually return normal movement
                 forces += new Vector2(HandleMovement(_movementVelocity.x * (movementPercent)), HandleGravity() * (movementPercent));
             }
@@ -430,10 +430,10 @@ public class UnityPhysics : MonoBehaviour
         }
     }
 
-    private Vector2 HandleForces(out bool disableMovement, out float minX)
+    private Vector2 HandleForces(out bool disableMovement, out float minPercent)
     {
         disableMovement = false;
-        minX = 1;
+        minPercent = 1;
 
         Vector2 result = Vector2.zero;
 
@@ -455,11 +455,11 @@ public class UnityPhysics : MonoBehaviour
                 disableMovement = true;
 
 
-            // Progress 0..1; minX keeps the least progressed force, so the newest blocking force
+            // Progress 0..1; minPercent keeps the least progressed force, so the newest blocking force
             // decides how much control returns.
             var percent = timeElapsed / force.Duration;
-            if (percent < minX)
-                minX = percent;
+            if (percent < minPercent)
+                minPercent = percent;
 
             switch (force.VelocityFunction)
             {
