@@ -448,7 +448,7 @@ public class TheRealPhysics : MonoBehaviour
         int totalGroundPoints = groundPoints + 4;//spacing between points for a slope
         
         _nextBlockingFloorHeight = float.MinValue;
-        Transform _newReferenceSystem = null;
+        Transform newReferenceSystem = null;
         this._groundPoints = new List<Vector2>();
 
         FloorPoint[] floorPlanes = new FloorPoint[totalGroundPoints];
@@ -493,7 +493,7 @@ public class TheRealPhysics : MonoBehaviour
                     _nextBlockingFloorHeight = hit.point.y;
 
                     if (hit.distance <= _yExtents * 1.5f + EPSILON) //+ eps to add safety
-                       _newReferenceSystem = hit.collider.transform;
+                       newReferenceSystem = hit.collider.transform;
                 }
             }
         }
@@ -585,9 +585,9 @@ public class TheRealPhysics : MonoBehaviour
         // covers the center, this is float.MinValue, which leaves the character ungrounded.
         _nextBlockingFloorHeight = ground2D.GetHeightAt(_center.x);
         
-        if (_newReferenceSystem != _referenceSystem)
+        if (newReferenceSystem != _referenceSystem)
         {
-            _referenceSystem = _newReferenceSystem;
+            _referenceSystem = newReferenceSystem;
             _isNewReferenceSystem = true;
         }
 
@@ -603,7 +603,7 @@ public class TheRealPhysics : MonoBehaviour
         int ceilPoints = 2;
 
         _nextBlockingCeilingHeight = float.MaxValue;
-        Transform _newReferenceSystem = null;
+        Transform newReferenceSystem = null;
 
         float deltaPointsPos = _size.x / (ceilPoints - 1);
 
@@ -620,13 +620,13 @@ public class TheRealPhysics : MonoBehaviour
                 _nextBlockingCeilingHeight = hit.point.y;
                 
                 if (hit.distance <= _yExtents + EPSILON) //+ eps to add safetyle
-                    _newReferenceSystem = hit.collider.transform;
+                    newReferenceSystem = hit.collider.transform;
             }
         }
 
-        if (_newReferenceSystem != null && _newReferenceSystem != _referenceSystem)
+        if (newReferenceSystem != null && newReferenceSystem != _referenceSystem)
         {
-            _referenceSystem = _newReferenceSystem;
+            _referenceSystem = newReferenceSystem;
             _isNewReferenceSystem = true;
         }
     }
