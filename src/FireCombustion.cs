@@ -28,8 +28,7 @@ public class FireCombustion : Skill
     private float _playSoundTimeStamp;
     public override bool CanExecute()
     {
-        var value = base.CanExecute();
-        if (!value)
+        if (!base.CanExecute())
             return false;
 
         // Flux overflow blocks execution even when the base allows it.
@@ -109,8 +108,7 @@ public class FireCombustion : Skill
         // Only "playSound" is handled here; other messages reach only the base.
         if (message == "playSound")
         {
-            string sound = "";
-            sound = SelectRandomSoundOfList(_fireCombustionSounds);
+            string sound = SelectRandomSoundOfList(_fireCombustionSounds);
 
             if (!string.IsNullOrEmpty(sound))
             {
