@@ -10,7 +10,7 @@ using UnityEngine;
 /// </summary>
 public class FireRecall : Skill
 {
-    public UnityEngine.GameObject FireClone;
+    public GameObject FireClone;
     [SerializeField] private int _fluxCloneAmount = 1;
     [SerializeField] private float _recallCoyoteTime = 0.3f;
 
